@@ -1,0 +1,57 @@
+using System;
+using System.Windows.Forms;
+using System.Security.Principal;
+
+namespace Zaltenor.PDFPostman.MsiCustomAction.StartupOptions
+{
+	static class Program
+	{
+		/// <summary>
+		///  The main entry point for the application.
+		/// </summary>
+		[STAThread]
+		static void Main()
+		{
+    		CustomAction ca = null;
+    		
+    		try
+    		{
+				String[] args = Environment.GetCommandLineArgs();
+
+				// This check only ensures four entries, while the action reads up to args[13].
+				if (args.Length < 4)
+				{
+					System.Text.StringBuilder sbCmdLine = new System.Text.StringBuilder();
+					sbCmdLine.AppendLine("Command line argument error");
+					sbCmdLine.AppendLine();
+
+					foreach (String str in args)
+						sbCmdLine.AppendLine(str);
+					
+					// sbCmdLine is assembled but not passed on; the report carries only the fixed
+					// texts.
+					CustomAction.ReportByError("Custom action error!", "Command line argument error");
+					return;
+				}
+				
+    			ca = new SetupStartupDataAction(args);
+    			ca.DoAction();
+    		}
+    		catch (Exception exc)
+    		{
+				MessageBox.Show(
+					String.Format("{0}\n\n{1}", exc.Message, exc.ToString())
+					, exc.Message
+					, MessageBoxButtons.OK
+					, MessageBoxIcon.Error);
+    		}
+    		finally
+    		{
+    			// Dispose runs on success and on failure, so the log file is closed either way.
+    			if (ca != null)
+					ca.Dispose();
+    		}
+		}
+	}
+
+}
