@@ -18,8 +18,8 @@ namespace Zaltenor.PDFPostman.MsiCustomAction.StartupOptions
     		{
 				String[] args = Environment.GetCommandLineArgs();
 
-				// This check only ensures four entries, while the action reads up to args[13].
-				if (args.Length < 4)
+				// The action reads up to args[13]: the executable path and thirteen arguments.
+				if (args.Length < 14)
 				{
 					System.Text.StringBuilder sbCmdLine = new System.Text.StringBuilder();
 					sbCmdLine.AppendLine("Command line argument error");
