@@ -336,6 +336,14 @@ namespace MessageViewer
         }
 
         /// <summary>
+        /// Lets the windows handle what is waiting before a long, blocking step.
+        /// </summary>
+        public static void Yield()
+        {
+            Application.DoEvents();
+        }
+
+        /// <summary>
         /// An expired licence gets the evaluation form as a chance to register, and the licence is
         /// read again afterwards. An evaluation licence shows the form only when not silent. An
         /// EnvironmentException leaves the result false. Whenever the result is false, the main

@@ -331,5 +331,17 @@ namespace MessageViewer
 
         public static string        TrialAttachDisabled         = "You are using MessageViewer Lite 24 in trial mode. Please purchase full version to access message attachments.";
         public static string        ConfigIncorrect             = "Application configuration is incorrect. Please reinstall application.";
+
+        // Message view actions //////////////////////////////////////////////////////////////
+
+        public static string        ContextMenu_Copy                        = "Copy";
+        public static string        Action_OpenAtt_Name                     = "Open attachment";
+        public static string        Action_OpenAtt_CantOpenAttachment       = "Unable to open attachment";
+        public static string        Action_OpenAtt_Exists                   = "The file \"{0}\" already exists. Do you want to replace it?";
+        public static string        Action_OpenAtt_ExeOpenWrnCaption        = "Warning";
+        public static string        Action_OpenAtt_ExeOpenWrn               = "The attachment is a program, which may harm your computer. Do you want to run it?";
+        public static string        Action_OpenMail_Name                    = "Open message";
+        public static string        Action_OpenMail_Description             = "Opens the message in a window of its own";
+        public static string        Action_PrintMail_DefaultPrinterIsAbsent = "No printer is installed.";
     }
 }

@@ -14,17 +14,9 @@ using DevExpress.XtraPrinting;
 using Zaltenor.Mail;
 using Zaltenor.MV;
 using Zaltenor.MV.Ribbon.Controls;
-using MessageViewer.Export.EML;
-using MessageViewer.Export.MHT;
-using MessageViewer.Export.MSG;
-using MessageViewer.Export.MV4;
-using MessageViewer.Export.RT24;
-using MessageViewer.Export.TXT;
 using MessageViewer.Helpers;
 using MessageViewer.License;
 using MessageViewer.Properties;
-using DevExpress.XtraWaitForm;
-using Zaltenor.MailDex.Lib.Url;
 
 namespace MessageViewer.GUI
 {

@@ -12,6 +12,8 @@ using Zaltenor.MailDex.Lib.Util;
 using System;
 using System.IO;
 using System.Collections;
+using Localizer = MessageViewer.LiteLocalizer;
+using Context = MessageViewer.Context;
 
 
 namespace Zaltenor.MV.Actions {

@@ -6,6 +6,8 @@ using System.IO;
 using System.Windows.Forms;
 using Zaltenor.Mail;
 using Zaltenor.Toys;
+using Localizer = MessageViewer.LiteLocalizer;
+using Context = MessageViewer.Context;
 
 namespace Zaltenor.MV.Actions {
 

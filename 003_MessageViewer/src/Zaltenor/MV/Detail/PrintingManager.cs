@@ -9,6 +9,9 @@ using Zaltenor.Mail;
 using Zaltenor.Toys;
 using Zaltenor.Export.Exporters;
 using System.Drawing.Printing;
+using Log = MessageViewer.Helpers.Log;
+using Localizer = MessageViewer.LiteLocalizer;
+using Context = MessageViewer.Context;
 
 namespace Zaltenor.MV.Detail {
     /// <summary>
@@ -37,6 +40,15 @@ namespace Zaltenor.MV.Detail {
         internal PrintingManager(System.ComponentModel.IContainer container):base() {
             container.Add(this);
             InitializeComponent();                        
+        }
+
+        internal PrintingManager(string dateFormat, bool showLocalTime):base() {
+            this.dateFormat = dateFormat;
+            this.showLocalTime = showLocalTime;
+            InitializeComponent();
+            DataSource = listDataSource;
+            PrintingSystem.AfterMarginsChange += _PrintingSystem_AfterMarginsChange;
+            PrintingSystem.PageSettingsChanged += _PrintingSystem_PageSettingsChanged;
         }
         #endregion
 

@@ -1,7 +1,6 @@
 using Zaltenor.Mail;
 using Zaltenor.MV.Actions;
 using Zaltenor.Toys;
-using MessageViewer.Context;
 using Microsoft.Web.WebView2.Core;
 using System;
 using System.Collections.Generic;
@@ -9,6 +8,7 @@ using System.Drawing;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
+using Localizer = MessageViewer.LiteLocalizer;
 
 namespace Zaltenor.MV.Ribbon
 {

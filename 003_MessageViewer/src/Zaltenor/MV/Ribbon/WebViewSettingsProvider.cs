@@ -1,4 +1,4 @@
-using MessageViewer.Context;
+using static MessageViewer.Context;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 using System.IO;

@@ -1,0 +1,25 @@
+using System;
+
+namespace Zaltenor.Mail
+{
+    /// <summary>
+    /// One opened message. ToString is unique per message, so that windows and caches can be keyed
+    /// by it.
+    /// </summary>
+    public interface IMailItem : IDisposable
+    {
+        MailHeader Header { get; }
+        BodyType BodyType { get; }
+        string Body { get; }
+        string BodyAsPlainText { get; }
+        string BodyAsHtml { get; }
+        string TransportHeader { get; }
+        int AttachmentCount { get; }
+        string GetAttachmentName(int index);
+        string GetAttachmentFileName(int index);
+        string GetAttachmentCID(int index);
+        AttachmentType GetAttachmentType(int index);
+        void SaveAttachment(int index, string path);
+        void SaveBody(string path);
+    }
+}
