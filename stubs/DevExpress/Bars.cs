@@ -337,9 +337,8 @@ namespace DevExpress.XtraBars
                 Edit.RaiseEditValueChanged(editor);
             };
             _editors.Add(editor);
+            editor.MinimumSize = editor.Size;
             ToolStripControlHost host = new ToolStripControlHost(editor);
-            host.AutoSize = false;
-            host.Size = editor.Size;
             if (Alignment == BarItemLinkAlignment.Right)
                 host.Alignment = ToolStripItemAlignment.Right;
             return host;
@@ -425,17 +424,33 @@ namespace DevExpress.XtraBars
                 BarDockStyle side = dock.Dock == DockStyle.Top ? BarDockStyle.Top : dock.Dock == DockStyle.Bottom ? BarDockStyle.Bottom : BarDockStyle.None;
                 List<Bar> bars = _bars.Where(b => b.DockStyle == side && side != BarDockStyle.None)
                     .OrderByDescending(b => b == MainMenu ? -1 : b.DockRow).ToList();
-                int height = 0;
                 foreach (Bar bar in bars)
                 {
                     bar.Strip = _CreateStrip(bar);
                     bar.Strip.Visible = bar.Visible;
                     dock.Controls.Add(bar.Strip);
-                    height += bar.Strip.PreferredSize.Height;
                 }
-                if (side != BarDockStyle.None)
-                    dock.Height = height;
+                if (side == BarDockStyle.None)
+                    continue;
+                BarDockControl sideDock = dock;
+                EventHandler fit = delegate { _FitHeight(sideDock); };
+                foreach (Bar bar in bars)
+                {
+                    bar.Strip.SizeChanged += fit;
+                    bar.Strip.VisibleChanged += fit;
+                }
+                _FitHeight(dock);
             }
+        }
+
+        /// <summary>The dock control is as high as its shown bars.</summary>
+        private static void _FitHeight(BarDockControl dock)
+        {
+            int height = 0;
+            foreach (Control strip in dock.Controls)
+                if (strip.Visible)
+                    height += Math.Max(strip.Height, strip.PreferredSize.Height);
+            dock.Height = height;
         }
 
         private ToolStrip _CreateStrip(Bar bar)
