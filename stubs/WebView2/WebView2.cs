@@ -147,9 +147,15 @@ namespace Microsoft.Web.WebView2.Core
             return Task.FromResult(_scripts.Count.ToString());
         }
 
-        /// <summary>Asks the handlers first; a cancelled navigation leaves the page as it is.</summary>
+        /// <summary>
+        /// Asks the handlers first, with the address as a browser writes it (a file path becomes a file: URI); a
+        /// cancelled navigation leaves the page as it is.
+        /// </summary>
         public void Navigate(string uri)
         {
+            Uri canonical;
+            if (Uri.TryCreate(uri, UriKind.Absolute, out canonical))
+                uri = canonical.AbsoluteUri;
             CoreWebView2NavigationStartingEventArgs starting = new CoreWebView2NavigationStartingEventArgs(uri);
             if (NavigationStarting != null)
                 NavigationStarting(_owner, starting);
@@ -304,17 +310,18 @@ namespace Microsoft.Web.WebView2.WinForms
         {
             _responses.Clear();
             string body = Regex.Replace(html, @"<(script|style|head|title)\b.*?</\1\s*>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            body = Regex.Replace(body, @"<![^>]*>", "");
             body = Regex.Replace(body, @"\s*[\r\n]\s*", " ");
             StringBuilder text = new StringBuilder();
-            List<KeyValuePair<int, string[]>> links = new List<KeyValuePair<int, string[]>>();
-            List<int> lengths = new List<int>();
+            List<LinkLabel.Link> links = new List<LinkLabel.Link>();
             string[] openLink = null;
             int linkStart = 0;
             foreach (Match token in Regex.Matches(body, @"<(?<close>/)?(?<tag>[a-zA-Z0-9]+)(?<attrs>[^>]*)>|(?<text>[^<]+)"))
             {
                 if (token.Groups["text"].Success)
                 {
-                    text.Append(WebUtility.HtmlDecode(token.Groups["text"].Value));
+                    string part = WebUtility.HtmlDecode(token.Groups["text"].Value);
+                    text.Append(text.Length == 0 || text[text.Length - 1] == '\n' ? part.TrimStart() : part);
                     continue;
                 }
                 string tag = token.Groups["tag"].Value.ToLowerInvariant();
@@ -328,35 +335,24 @@ namespace Microsoft.Web.WebView2.WinForms
                 }
                 else if (tag == "a" && openLink != null)
                 {
-                    links.Add(new KeyValuePair<int, string[]>(linkStart, openLink));
-                    lengths.Add(text.Length - linkStart);
+                    if (text.Length > linkStart)
+                        links.Add(new LinkLabel.Link(linkStart, text.Length - linkStart, openLink));
                     openLink = null;
                 }
                 else if (tag == "br" || (close && (tag == "p" || tag == "div" || tag == "tr" || tag == "table" || tag == "li" || tag.StartsWith("h"))))
-                    text.Append('\n');
+                {
+                    while (text.Length > 0 && text[text.Length - 1] == ' ')
+                        text.Length--;
+                    if (text.Length > 0)
+                        text.Append("\r\n");
+                }
                 else if (close && (tag == "td" || tag == "th"))
-                    text.Append('\t');
+                    text.Append("  ");
             }
             _page.Links.Clear();
-            _page.Text = text.ToString().Trim('\n', ' ').Replace("\n", Environment.NewLine);
-            string shown = text.ToString();
-            int offset = shown.Length - shown.TrimStart('\n', ' ').Length;
-            for (int i = 0; i < links.Count; i++)
-            {
-                int start = links[i].Key - offset + _CountBreaks(shown, offset, links[i].Key);
-                if (start >= 0 && lengths[i] > 0 && start + lengths[i] <= _page.Text.Length)
-                    _page.Links.Add(start, lengths[i] + _CountBreaks(shown, links[i].Key, links[i].Key + lengths[i]), links[i].Value);
-            }
-        }
-
-        /// <summary>Each '\n' of the text is shown as a two-character line break on Windows.</summary>
-        private static int _CountBreaks(string text, int from, int to)
-        {
-            int count = 0;
-            for (int i = Math.Max(0, from); i < to && i < text.Length; i++)
-                if (text[i] == '\n')
-                    count += Environment.NewLine.Length - 1;
-            return count;
+            _page.Text = text.ToString();
+            foreach (LinkLabel.Link link in links)
+                _page.Links.Add(link);
         }
 
         void ISupportInitialize.BeginInit() { }

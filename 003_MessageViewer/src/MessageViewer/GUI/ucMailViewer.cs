@@ -102,6 +102,7 @@ namespace MessageViewer.GUI
 
     internal void Clear()
         {
+            ShowMessage(null);
         }
 
         internal void Print(bool dialog)
