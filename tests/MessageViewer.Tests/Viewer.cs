@@ -23,6 +23,8 @@ namespace MessageViewer.Tests
 
         public Viewer()
         {
+            // As in a new process: no file opened yet.
+            typeof(Context).GetField("_lastFile", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, string.Empty);
             Context.InitSettings();
             Form = new MainForm();
             typeof(Context).GetField("_main_form", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Form);

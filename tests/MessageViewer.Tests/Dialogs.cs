@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace MessageViewer.Tests
+{
+    /// <summary>Answers the modal windows that a step opens, as a user would, and records what they said.</summary>
+    public static class Dialogs
+    {
+        public static List<string> Answer(Action step, DialogResult answer = DialogResult.OK)
+        {
+            List<string> shown = new List<string>();
+            HashSet<Form> answered = new HashSet<Form>();
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    if (!form.Modal || !form.Visible || answered.Contains(form))
+                        continue;
+                    answered.Add(form);
+                    shown.Add(Text(form));
+                    form.DialogResult = answer;
+                }
+            };
+            timer.Start();
+            try
+            {
+                step();
+            }
+            finally
+            {
+                timer.Stop();
+                timer.Dispose();
+            }
+            return shown;
+        }
+
+        /// <summary>A message box's message (Mono keeps it in the box's own field), else the window's title.</summary>
+        public static string Text(Form form)
+        {
+            FieldInfo message = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+            return message != null ? (string)message.GetValue(form) : form.Text;
+        }
+    }
+}

@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.Text;
+
+namespace MessageViewer.Tests
+{
+    /// <summary>Message files made for a test, in a folder of its own.</summary>
+    public static class Mails
+    {
+        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "viewer-test-" + Guid.NewGuid().ToString("N"));
+
+        public const string Eml = @"From: Alice Example <alice@example.com>
+To: Bob Example <bob@example.com>, carol@example.com
+Cc: Dave <dave@example.com>
+Subject: Quarterly report
+Date: Tue, 03 Dec 2024 14:05:09 +0100
+X-Route: relay.example
+MIME-Version: 1.0
+Content-Type: multipart/mixed; boundary=""XYZ""
+
+--XYZ
+Content-Type: multipart/alternative; boundary=""ALT""
+
+--ALT
+Content-Type: text/plain; charset=utf-8
+
+Hello Bob, the plain text.
+--ALT
+Content-Type: text/html; charset=utf-8
+
+<html><body><p>Hello <b>Bob</b>, the HTML.</p><p><a href=""https://example.com/report"">report</a>
+<img src=""https://example.com/logo.png""></p></body></html>
+--ALT--
+--XYZ
+Content-Type: text/plain; name=""notes.txt""
+Content-Disposition: attachment; filename=""notes.txt""
+
+These are the notes.
+--XYZ--
+";
+
+        public static string Write(string name, string content)
+        {
+            Directory.CreateDirectory(Folder);
+            string path = Path.Combine(Folder, name);
+            File.WriteAllText(path, content.Replace("\r\n", "\n").Replace("\n", "\r\n"));
+            return path;
+        }
+
+        /// <summary>
+        /// The path from the current folder: the viewer reads a command-line argument that starts with '/' as a flag,
+        /// so an absolute Unix path is handed over in this form.
+        /// </summary>
+        public static string Relative(string path)
+        {
+            return Uri.UnescapeDataString(new Uri(Environment.CurrentDirectory + "/").MakeRelativeUri(new Uri(path)).ToString());
+        }
+
+        public static string WriteEml(string name = "report.eml")
+        {
+            return Write(name, Eml);
+        }
+
+        /// <summary>Apple Mail's form: the byte length of the message on the first line, then the message, then its property list.</summary>
+        public static string WriteEmlx(string name = "report.emlx")
+        {
+            string message = Eml.Replace("\r\n", "\n").Replace("\n", "\r\n");
+            return Write(name, Encoding.UTF8.GetByteCount(message) + "\n" + message + "<?xml version=\"1.0\"?><plist><dict/></plist>");
+        }
+
+        public static string WriteMsg(string name = "outlook.msg")
+        {
+            Directory.CreateDirectory(Folder);
+            string path = Path.Combine(Folder, name);
+            using (MsgKit.Email email = new MsgKit.Email(new MsgKit.Sender("erin@example.com", "Erin Example"), "Budget from Outlook"))
+            {
+                email.Recipients.AddTo("frank@example.com", "Frank Example");
+                email.Recipients.AddCc("gina@example.com", "Gina");
+                email.BodyText = "The budget in plain text.";
+                email.BodyHtml = "<html><body><p>The budget in <i>HTML</i>.</p></body></html>";
+                email.SentOn = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc);
+                using (MemoryStream data = new MemoryStream(Encoding.ASCII.GetBytes("1,2,3")))
+                {
+                    email.Attachments.Add(data, "budget.csv");
+                    email.Save(path);
+                }
+            }
+            return path;
+        }
+    }
+}
