@@ -11,6 +11,11 @@ namespace MessageViewer.Tests
     {
         public static List<string> Answer(Action step, DialogResult answer = DialogResult.OK)
         {
+            return Answer(step, form => form.DialogResult = answer);
+        }
+
+        public static List<string> Answer(Action step, Action<Form> answer)
+        {
             List<string> shown = new List<string>();
             HashSet<Form> answered = new HashSet<Form>();
             Timer timer = new Timer { Interval = 100 };
@@ -22,7 +27,7 @@ namespace MessageViewer.Tests
                         continue;
                     answered.Add(form);
                     shown.Add(Text(form));
-                    form.DialogResult = answer;
+                    answer(form);
                 }
             };
             timer.Start();
@@ -36,6 +41,11 @@ namespace MessageViewer.Tests
                 timer.Dispose();
             }
             return shown;
+        }
+
+        public static bool IsMessageBox(Form form)
+        {
+            return form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance) != null;
         }
 
         /// <summary>A message box's message (Mono keeps it in the box's own field), else the window's title.</summary>

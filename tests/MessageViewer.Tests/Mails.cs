@@ -39,6 +39,44 @@ These are the notes.
 --XYZ--
 ";
 
+        /// <summary>A message with an attached message, an executable and a picture.</summary>
+        public const string WithAttachments = @"From: Alice Example <alice@example.com>
+To: Bob Example <bob@example.com>
+Subject: Files for you
+Date: Wed, 04 Dec 2024 09:00:00 +0000
+Message-ID: <outer@example.com>
+MIME-Version: 1.0
+Content-Type: multipart/mixed; boundary=""XYZ""
+
+--XYZ
+Content-Type: text/html; charset=utf-8
+
+<html><body><p>Write to <a href=""mailto:alice@example.com?subject=Hi"">Alice</a>.</p></body></html>
+--XYZ
+Content-Type: text/plain; name=""notes.txt""
+Content-Disposition: attachment; filename=""notes.txt""
+
+These are the notes.
+--XYZ
+Content-Type: application/octet-stream; name=""setup.exe""
+Content-Disposition: attachment; filename=""setup.exe""
+Content-Transfer-Encoding: base64
+
+TVqQAAMAAAAEAAAA
+--XYZ
+Content-Type: message/rfc822; name=""inner.eml""
+Content-Disposition: attachment; filename=""inner.eml""
+
+From: Carol <carol@example.com>
+To: Alice Example <alice@example.com>
+Subject: The inner message
+Message-ID: <inner@example.com>
+Content-Type: text/plain
+
+Inner text.
+--XYZ--
+";
+
         public static string Write(string name, string content)
         {
             Directory.CreateDirectory(Folder);

@@ -11,10 +11,12 @@ namespace Zaltenor.MV.Mail
     {
         private Message _message;
         private readonly MailHeader _header;
+        private readonly string _messageId;
 
         public MessageMailItem(Message message, string path)
         {
             _message = message;
+            _messageId = message.MessageId;
             _header = MessageToMailHeader.Wrap(message, path);
         }
 
@@ -106,10 +108,10 @@ namespace Zaltenor.MV.Mail
             _message = new Message();
         }
 
-        /// <summary>The message's file: one message per file.</summary>
+        /// <summary>The message's Internet message ID, else its file: the same message read again gives the same text.</summary>
         public override string ToString()
         {
-            return Path.GetFullPath(_header.SourcePath);
+            return string.IsNullOrEmpty(_messageId) ? Path.GetFullPath(_header.SourcePath) : _messageId;
         }
     }
 }

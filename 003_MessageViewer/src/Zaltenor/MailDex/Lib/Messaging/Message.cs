@@ -31,6 +31,7 @@ namespace Zaltenor.MailDex.Lib.Messaging
         private readonly List<MessageAddress> _cc = new List<MessageAddress>();
         private readonly List<MessageAttachment> _attachments = new List<MessageAttachment>();
 
+        public string MessageId { get; set; }
         public string Subject { get; set; }
         public MessageAddress From { get; set; }
         public List<MessageAddress> To { get { return _to; } }

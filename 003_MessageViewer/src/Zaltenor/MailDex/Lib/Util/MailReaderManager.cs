@@ -49,6 +49,7 @@ namespace Zaltenor.MailDex.Lib.Util
         private static Message _ReadMime(MimeMessage mime)
         {
             Message message = new Message();
+            message.MessageId = mime.MessageId;
             message.Subject = mime.Subject;
             MailboxAddress from = mime.From.Mailboxes.FirstOrDefault();
             if (from != null)
@@ -98,6 +99,7 @@ namespace Zaltenor.MailDex.Lib.Util
         private static Message _ReadMsg(Storage.Message msg)
         {
             Message message = new Message();
+            message.MessageId = msg.Id;
             message.Subject = msg.Subject;
             if (msg.Sender != null)
                 message.From = new MessageAddress(msg.Sender.DisplayName, msg.Sender.Email);
