@@ -8,6 +8,7 @@ using System.Drawing;
 using System.Drawing.Printing;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Linq;
 using System.Windows.Forms;
 using DevExpress.Utils;
 using DevExpress.XtraPrinting;
@@ -94,11 +95,38 @@ namespace DevExpress.XtraPrinting.Preview
         public void ExecCommand(PrintingSystemCommand command, object[] args) { }
     }
 
-    public class PrintPreviewFormEx : PrintPreviewDialog
+    /// <summary>
+    /// The print preview: each page drawn as a picture, one under the other, with a Print button that is there only
+    /// while the printing system shows the print command.
+    /// </summary>
+    public class PrintPreviewFormEx : Form
     {
         private readonly PrintControl _printControl = new PrintControl();
-        public PrintingSystemBase PrintingSystem { get; internal set; }
+        private readonly FlowLayoutPanel _pages = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true, FlowDirection = FlowDirection.TopDown, WrapContents = false, BackColor = Color.Gray };
+        private readonly ToolStrip _tools = new ToolStrip();
+
+        public PrintPreviewFormEx(XtraReports.UI.IReport report)
+        {
+            PrintingSystem = report.PrintingSystem;
+            Text = PrintingSystem.Document.Name;
+            ClientSize = new Size(900, 700);
+            StartPosition = FormStartPosition.CenterScreen;
+            ToolStripButton print = new ToolStripButton("Print");
+            print.Name = "Print";
+            print.Visible = PrintingSystem.IsCommandVisible(PrintingSystemCommand.Print);
+            print.Click += delegate { XtraReports.UI.ReportPrintToolExtensions.PrintDialog(report); };
+            _tools.Items.Add(print);
+            foreach (Bitmap page in report.DrawPages())
+                _pages.Controls.Add(new PictureBox { Image = page, Size = page.Size, Margin = new Padding(10) });
+            Controls.Add(_pages);
+            Controls.Add(_tools);
+        }
+
+        public PrintingSystemBase PrintingSystem { get; private set; }
         public PrintControl PrintControl { get { return _printControl; } }
+
+        /// <summary>The pictures of the pages, in order.</summary>
+        public Image[] PageImages { get { return _pages.Controls.OfType<PictureBox>().Select(p => p.Image).ToArray(); } }
     }
 }
 
@@ -265,6 +293,7 @@ namespace DevExpress.XtraReports.UI
     {
         PrintingSystemBase PrintingSystem { get; }
         PrintDocument CreatePrintDocument();
+        IList<Bitmap> DrawPages();
     }
 
     /// <summary>
@@ -376,19 +405,48 @@ namespace DevExpress.XtraReports.UI
             document.BeginPrint += delegate { pageIndex = 0; rest = null; };
             document.PrintPage += delegate(object sender, PrintPageEventArgs e)
             {
-                string text = rest ?? string.Join(Environment.NewLine + Environment.NewLine, _pages[pageIndex].ToArray());
-                using (Font font = new Font(FontFamily.GenericSansSerif, 10f))
-                {
-                    int chars, lines;
-                    e.Graphics.MeasureString(text, font, e.MarginBounds.Size, StringFormat.GenericTypographic, out chars, out lines);
-                    e.Graphics.DrawString(text.Substring(0, chars), font, Brushes.Black, e.MarginBounds, StringFormat.GenericTypographic);
-                    rest = chars < text.Length && chars > 0 ? text.Substring(chars) : null;
-                }
-                if (rest == null)
-                    pageIndex++;
-                e.HasMorePages = rest != null || pageIndex < _pages.Count;
+                e.HasMorePages = _DrawSheet(e.Graphics, e.MarginBounds, ref pageIndex, ref rest);
             };
             return document;
+        }
+
+        /// <summary>Each sheet drawn as a picture of the page size (hundredths of an inch as pixels), as it would print.</summary>
+        public IList<Bitmap> DrawPages()
+        {
+            if (_pages.Count == 0)
+                CreateDocument();
+            List<Bitmap> sheets = new List<Bitmap>();
+            Rectangle marginBounds = new Rectangle(Margins.Left, Margins.Top, PageSize.Width - Margins.Left - Margins.Right, PageSize.Height - Margins.Top - Margins.Bottom);
+            int pageIndex = 0;
+            string rest = null;
+            bool more = true;
+            while (more)
+            {
+                Bitmap sheet = new Bitmap(PageSize.Width, PageSize.Height);
+                using (Graphics graphics = Graphics.FromImage(sheet))
+                {
+                    graphics.Clear(Color.White);
+                    more = _DrawSheet(graphics, marginBounds, ref pageIndex, ref rest);
+                }
+                sheets.Add(sheet);
+            }
+            return sheets;
+        }
+
+        /// <summary>Draws what fits of the current page; returns whether another sheet follows.</summary>
+        private bool _DrawSheet(Graphics graphics, Rectangle marginBounds, ref int pageIndex, ref string rest)
+        {
+            string text = rest ?? string.Join(Environment.NewLine + Environment.NewLine, _pages[pageIndex].ToArray());
+            using (Font font = new Font(FontFamily.GenericSansSerif, 10f))
+            {
+                int chars, lines;
+                graphics.MeasureString(text, font, marginBounds.Size, StringFormat.GenericTypographic, out chars, out lines);
+                graphics.DrawString(text.Substring(0, chars), font, Brushes.Black, marginBounds, StringFormat.GenericTypographic);
+                rest = chars < text.Length && chars > 0 ? text.Substring(chars) : null;
+            }
+            if (rest == null)
+                pageIndex++;
+            return rest != null || pageIndex < _pages.Count;
         }
 
         void ISupportInitialize.BeginInit() { }
@@ -403,23 +461,10 @@ namespace DevExpress.XtraReports.UI
 
     public static class ReportPrintToolExtensions
     {
-        /// <summary>The print preview of the report: Print is hidden when the printing system hides it.</summary>
         public static void ShowRibbonPreviewDialog(this IReport report)
         {
-            using (XtraPrinting.Preview.PrintPreviewFormEx preview = new XtraPrinting.Preview.PrintPreviewFormEx())
-            {
-                preview.PrintingSystem = report.PrintingSystem;
-                preview.Document = report.CreatePrintDocument();
-                preview.Text = preview.Document.DocumentName;
-                preview.WindowState = FormWindowState.Maximized;
-                if (!report.PrintingSystem.IsCommandVisible(PrintingSystemCommand.Print))
-                {
-                    foreach (Control control in preview.Controls)
-                        if (control is ToolStrip)
-                            ((ToolStrip)control).Items[0].Visible = false;
-                }
+            using (XtraPrinting.Preview.PrintPreviewFormEx preview = new XtraPrinting.Preview.PrintPreviewFormEx(report))
                 preview.ShowDialog();
-            }
         }
 
         public static DialogResult PrintDialog(this IReport report)

@@ -106,6 +106,20 @@ Inner text.
             return Write(name, Encoding.UTF8.GetByteCount(message) + "\n" + message + "<?xml version=\"1.0\"?><plist><dict/></plist>");
         }
 
+        public static string WriteRtfMsg(string name = "rich.msg")
+        {
+            Directory.CreateDirectory(Folder);
+            string path = Path.Combine(Folder, name);
+            using (MsgKit.Email email = new MsgKit.Email(new MsgKit.Sender("erin@example.com", "Erin Example"), "Rich text only"))
+            {
+                email.Recipients.AddTo("frank@example.com", "Frank Example");
+                email.BodyRtf = @"{\rtf1\ansi\deff0{\fonttbl{\f0 Arial;}}\f0 The rich \b body\b0 .\par}";
+                email.BodyRtfCompressed = true;
+                email.Save(path);
+            }
+            return path;
+        }
+
         public static string WriteMsg(string name = "outlook.msg")
         {
             Directory.CreateDirectory(Folder);
