@@ -143,7 +143,8 @@ namespace MessageViewer.Tests
             bool shown = Context.Settings.DisplayRemoteImages;
             try
             {
-                Context.Settings.DisplayRemoteImages = false;
+                if (((ToolStripMenuItem)_viewer.Item("Display remote images")).Checked)
+                    _viewer.Click("Display remote images");
                 Context.OpenMailFile(path);
                 var blocked = _viewer.Web.ResourceResponses["https://example.com/logo.png"];
                 Assert.Equal(200, blocked.StatusCode);

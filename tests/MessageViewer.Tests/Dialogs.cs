@@ -27,7 +27,8 @@ namespace MessageViewer.Tests
                         continue;
                     answered.Add(form);
                     shown.Add(Text(form));
-                    answer(form);
+                    // Answered after this tick, so that the timer goes on answering the windows the answer opens.
+                    form.BeginInvoke(new Action(() => answer(form)));
                 }
             };
             timer.Start();

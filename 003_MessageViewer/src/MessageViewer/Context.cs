@@ -131,6 +131,10 @@ namespace MessageViewer
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
 
+                Helpers.Log.LogErrorEvent       += _CollectLogInfo;
+                Helpers.Log.LogWarningEvent     += _CollectLogInfo;
+                Helpers.Log.LogInformationEvent += _CollectLogInfo;
+
                 if (ReleaseLicense)
                 {
                     return;
@@ -420,6 +424,17 @@ namespace MessageViewer
                 }
                 return s;
             }
+        }
+
+        /// <summary>
+        /// Keeps every log line for the header of a log started later, and once the log is started
+        /// after start-up, appends the line to it.
+        /// </summary>
+        private static void _CollectLogInfo(string message)
+        {
+            _infos.Add(message);
+            if (Watcher.LogStarted && _post_event_fired)
+                OnLogInfo(message);
         }
 
         /// <summary>
