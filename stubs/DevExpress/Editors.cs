@@ -243,6 +243,9 @@ namespace DevExpress.XtraEditors
 
         public bool Checked { get { return _box.Checked; } set { _box.Checked = value; } }
 
+        [Browsable(true)]
+        public override string Text { get { return _box == null ? base.Text : _box.Text; } set { _box.Text = value; } }
+
         public override object EditValue
         {
             get { return _box.Checked; }
