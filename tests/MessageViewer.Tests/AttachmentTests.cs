@@ -70,7 +70,7 @@ namespace MessageViewer.Tests
         }
 
         [Fact]
-        public void ARightPressShowsTheAttachmentMenuWhoseSavesAskBeforeOverwriting()
+        public void ARightPressShowsTheAttachmentMenuWhoseSaveAsksBeforeOverwritingAndSaveAsTakesAName()
         {
             string folder = Path.Combine(Mails.Folder, "saved-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -93,6 +93,10 @@ namespace MessageViewer.Tests
             Assert.Equal("mine", File.ReadAllText(Path.Combine(folder, "notes.txt")));
             Dialogs.Answer(save, form => form.DialogResult = Dialogs.IsMessageBox(form) ? DialogResult.Yes : DialogResult.OK);
             Assert.Equal("These are the notes.", File.ReadAllText(Path.Combine(folder, "notes.txt")).Trim());
+
+            string chosen = Path.Combine(folder, "chosen name.txt");
+            Dialogs.Answer(() => menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Save As...").PerformClick(), form => Dialogs.ChooseFile(form, chosen));
+            Assert.Equal("These are the notes.", File.ReadAllText(chosen).Trim());
         }
 
         [Fact]

@@ -44,6 +44,14 @@ namespace MessageViewer.Tests
             return shown;
         }
 
+        /// <summary>Answers a file dialog: types the path as the file name and presses Open or Save.</summary>
+        public static void ChooseFile(Form form, string path)
+        {
+            List<Control> controls = form.Controls.Cast<Control>().ToList();
+            controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+            controls.OfType<Button>().Single(b => b.Text == "Open" || b.Text == "Save").PerformClick();
+        }
+
         public static bool IsMessageBox(Form form)
         {
             return form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance) != null;
