@@ -43,11 +43,6 @@ namespace MessageViewer.Helpers
             _Raise(LogWarningEvent, message + ": " + ex);
         }
 
-        public void Error(string message)
-        {
-            _Raise(LogErrorEvent, message);
-        }
-
         public void Dispose()
         {
             _Raise(LogInformationEvent, "end");

@@ -15,10 +15,8 @@ namespace Zaltenor.Mail
         string BodyAsHtml { get; }
         string TransportHeader { get; }
         int AttachmentCount { get; }
-        string GetAttachmentName(int index);
         string GetAttachmentFileName(int index);
         string GetAttachmentCID(int index);
-        AttachmentType GetAttachmentType(int index);
         void SaveAttachment(int index, string path);
         void SaveBody(string path);
     }

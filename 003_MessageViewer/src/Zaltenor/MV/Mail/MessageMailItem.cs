@@ -72,11 +72,6 @@ namespace Zaltenor.MV.Mail
 
         public int AttachmentCount { get { return _message.Attachments.Count; } }
 
-        public string GetAttachmentName(int index)
-        {
-            return _message.Attachments[index].Name;
-        }
-
         public string GetAttachmentFileName(int index)
         {
             string name = _message.Attachments[index].FileName;
@@ -86,11 +81,6 @@ namespace Zaltenor.MV.Mail
         public string GetAttachmentCID(int index)
         {
             return _message.Attachments[index].ContentId;
-        }
-
-        public AttachmentType GetAttachmentType(int index)
-        {
-            return _message.Attachments[index].IsMessage ? AttachmentType.MapiAttachment : AttachmentType.DataObject;
         }
 
         public void SaveAttachment(int index, string path)

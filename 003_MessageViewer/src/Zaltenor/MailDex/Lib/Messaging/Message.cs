@@ -20,7 +20,6 @@ namespace Zaltenor.MailDex.Lib.Messaging
         public string Name { get; set; }
         public string FileName { get; set; }
         public string ContentId { get; set; }
-        public bool IsMessage { get; set; }
         public byte[] Data { get; set; }
     }
 

@@ -71,7 +71,6 @@ namespace Zaltenor.MailDex.Lib.Util
                     if (attachedMessage != null)
                     {
                         attachedMessage.Message.WriteTo(content);
-                        attachment.IsMessage = true;
                         attachment.Name = attachedMessage.ContentDisposition?.FileName ?? (attachedMessage.Message.Subject ?? "message") + ".eml";
                     }
                     else if (part != null && (part.IsAttachment || (part.ContentId != null && !(part is TextPart))))
@@ -135,7 +134,6 @@ namespace Zaltenor.MailDex.Lib.Util
                         attachment.Data = content.ToArray();
                     }
                     attachment.Name = attachedMessage.FileName;
-                    attachment.IsMessage = true;
                 }
                 else
                     continue;
