@@ -1,5 +1,4 @@
-using System;
-using System.IO;
+using Zaltenor.Mail;
 
 namespace MessageViewer.Helpers
 {
@@ -10,11 +9,11 @@ namespace MessageViewer.Helpers
         /// <summary>The message files the viewer opens, by their extension.</summary>
         public static FileType GetFileType(string path)
         {
-            switch ((Path.GetExtension(path ?? string.Empty) ?? string.Empty).ToLowerInvariant())
+            switch (Helper.GetFileTypeByExtension(path))
             {
-                case ".msg": return FileType.Msg;
-                case ".eml": return FileType.Eml;
-                case ".emlx": return FileType.Emlx;
+                case MailFileFormat.Msg: return FileType.Msg;
+                case MailFileFormat.Eml: return FileType.Eml;
+                case MailFileFormat.Emlx: return FileType.Emlx;
                 default: return FileType.Unknown;
             }
         }
