@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -126,9 +125,9 @@ namespace MessageViewer.Tests
         public void AWebLinkIsHandedToTheShellAndTheViewKeepsTheMessage()
         {
             Uri page = _viewer.Web.Source;
-            Exception shell = Record.Exception(() => _viewer.Web.CoreWebView2.Navigate("https://example.com/report"));
+            _viewer.Web.CoreWebView2.Navigate("https://example.com/report");
 
-            Assert.True(shell == null || shell is Win32Exception);
+            Assert.Equal("https://example.com/report", _Opened());
             Assert.Equal(page, _viewer.Web.Source);
             Assert.Contains("Files for you", _viewer.Web.PageText);
         }

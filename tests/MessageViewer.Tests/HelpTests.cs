@@ -55,14 +55,19 @@ namespace MessageViewer.Tests
         }
 
         [Fact]
-        public void BuyNowIsOfferedToAnExpiredCopyAndFailsQuietlyWithoutABrowser()
+        public void BuyNowIsOfferedToAnExpiredCopyAndHandsTheBuyUrlToTheOpener()
         {
+            string openLog = Path.Combine(Mails.Folder, "opened-buy-" + Guid.NewGuid().ToString("N") + ".log");
+            Environment.SetEnvironmentVariable("XDG_OPEN_LOG", openLog);
             using (Viewer viewer = new Viewer())
             {
                 viewer.Form.CheckViewMenuFlags();
                 Assert.True(viewer.Item("&BuyNow!").Enabled);
                 Assert.Empty(Dialogs.Answer(() => viewer.Click("&BuyNow!")));
             }
+            for (int i = 0; i < 50 && !File.Exists(openLog); i++)
+                Thread.Sleep(100);
+            Assert.Equal(Context.Settings.BuyURL, File.ReadAllText(openLog).Trim());
         }
 
         [Fact]

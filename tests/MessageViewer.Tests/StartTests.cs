@@ -74,6 +74,7 @@ namespace MessageViewer.Tests
             using (Viewer next = new Viewer())
             {
                 Assert.Equal(new System.Drawing.Size(700, 500), next.Form.Size);
+                Assert.Equal(new System.Drawing.Point(40, 50), next.Form.Location);
             }
         }
     }

@@ -271,6 +271,7 @@ namespace MessageViewer.GUI
 					// only in that state.
 					if (WindowState != FormWindowState.Maximized)
 					{
+						StartPosition = FormStartPosition.Manual;
 						Location = Context.Settings.MainFormLocation;
 						Size = Context.Settings.MainFormSize;
 					}

@@ -111,7 +111,7 @@ namespace MessageViewer.License {
 			try {
 				string s = Context.Settings.BuyURL;
 				if(!String.IsNullOrEmpty(s))
-					System.Diagnostics.Process.Start(s);
+					Exec.Open(s);
 			}
 			catch {
 				return;

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using static System.Environment;
 using System.Text.RegularExpressions;
 using System.Diagnostics;
+using Zaltenor.Toys;
 
 namespace Zaltenor.MV.Ribbon
 {
@@ -66,7 +67,7 @@ namespace Zaltenor.MV.Ribbon
                 e.Cancel = true;
                 if (HasScheme(e.Uri, Uri.UriSchemeHttp, Uri.UriSchemeHttps, Uri.UriSchemeMailto))
                 {
-                    Process.Start(e.Uri);
+                    ShellExecute.Open(e.Uri);
                 }
                 return;
             }
@@ -154,7 +155,7 @@ namespace Zaltenor.MV.Ribbon
             if (m1.Success && HasScheme(e.Uri, Uri.UriSchemeMailto))
             {
                 e.Handled = true;
-                Process.Start(e.Uri);
+                ShellExecute.Open(e.Uri);
             }
         }
     }
