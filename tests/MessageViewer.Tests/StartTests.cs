@@ -62,10 +62,14 @@ namespace MessageViewer.Tests
         [Fact]
         public void ExitSavesTheWindowAndTheBarLayoutThatTheNextStartRestores()
         {
+            Context.InitSettings();
+            bool wasLocal = Context.Settings.ShowLocalTime;
+            Context.Settings.ShowLocalTime = false;
             using (Viewer viewer = new Viewer())
             {
                 viewer.Form.Bounds = new System.Drawing.Rectangle(40, 50, 700, 500);
                 Viewer.Pump();
+                viewer.Click("Use local time");
                 viewer.Click("E&xit");
                 Assert.True(viewer.Form.IsDisposed || !viewer.Form.Visible);
             }
@@ -75,7 +79,11 @@ namespace MessageViewer.Tests
             {
                 Assert.Equal(new System.Drawing.Size(700, 500), next.Form.Size);
                 Assert.Equal(new System.Drawing.Point(40, 50), next.Form.Location);
+                Assert.True(Context.Settings.ShowLocalTime);
+                Assert.True(next.View.ShowLocalTime);
+                Assert.True(((ToolStripMenuItem)next.Item("Use local time")).Checked);
             }
+            Context.Settings.ShowLocalTime = wasLocal;
         }
     }
 }

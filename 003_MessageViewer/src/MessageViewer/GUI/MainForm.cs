@@ -673,14 +673,13 @@ namespace MessageViewer.GUI
 		}
 
 		/// <summary>
-		/// This toggles the stored setting rather than reading the item's Checked state, and
-		/// applies the result to both the setting and the viewer.
+		/// The item's Checked state is stored and applied to the viewer.
 		/// </summary>
 		private void barCheckItemUseLocalTime_CheckedChanged(object sender, DevExpress.XtraBars.ItemClickEventArgs e)
 		{
 			try
 			{
-				this.messageViewControl.ShowLocalTime = Context.Settings.ShowLocalTime = !Context.Settings.ShowLocalTime;
+				this.messageViewControl.ShowLocalTime = Context.Settings.ShowLocalTime = this.barCheckItemUseLocalTime.Checked;
 				Context.ReopenLastFile();
 			}
 			catch { }
