@@ -63,6 +63,7 @@ namespace MessageViewer.Tests
             MailFormInNewWindowEx window = MailFormInNewWindowEx._forms.Values.Single();
             Assert.Equal("The inner message", window.Text);
             Assert.Contains("Inner text.", window.WebView2.PageText);
+            Assert.False(Directory.Exists(Path.GetDirectoryName(window.WebView2.Source.LocalPath)));
             window.Close();
             Assert.Empty(MailFormInNewWindowEx._forms);
             Assert.Equal(opened, _Opened());
@@ -114,6 +115,8 @@ namespace MessageViewer.Tests
         public void PressesOutsideTheAttachmentsOrWithTheMiddleButtonDoNothing()
         {
             _Press(1, "attachment://9");
+            _Press(1, "attachment://");
+            _Press(1, "attachment://99999999999");
             _Press(2, "attachment://0");
             _Press(1, "mailto:alice@example.com");
             Assert.Equal(string.Empty, _Opened());

@@ -60,6 +60,19 @@ namespace MessageViewer.Tests
         }
 
         [Fact]
+        public void TextsSavedToALocalizationFileLoadBackWhole()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "texts-" + Guid.NewGuid().ToString("N") + ".txt");
+            string[] texts = LiteLocalizer.Fields.Select(f => (string)f.GetValue(null)).ToArray();
+            LiteLocalizer.Save(file);
+            LiteLocalizer.Form_FileAssoc_Question = LiteLocalizer.TextRegFail = string.Empty;
+
+            LiteLocalizer.Load(file);
+
+            Assert.Equal(texts, LiteLocalizer.Fields.Select(f => (string)f.GetValue(null)));
+        }
+
+        [Fact]
         public void ExitSavesTheWindowAndTheBarLayoutThatTheNextStartRestores()
         {
             Context.InitSettings();

@@ -73,9 +73,8 @@ namespace MessageViewer
             {
                 foreach (string arg in _args)
                 {
-                    // An empty argument makes this index throw, which ends up in the crash
-                    // handler.
-                    if (arg[0] == '/' || arg[0] == '-')
+                    // An empty argument is no flag.
+                    if (arg.Length > 0 && (arg[0] == '/' || arg[0] == '-'))
                     {
                         // Flags are case-insensitive and accept a short or long form, such as /p
                         // or -print; unknown flags are silently ignored.

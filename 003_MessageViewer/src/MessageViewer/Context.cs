@@ -236,9 +236,10 @@ namespace MessageViewer
         }
         
         /// <summary>
-        /// A failing EventAppExit handler is ignored so that saving still happens. Inside the lock,
-        /// the first step that throws skips the remaining steps without any message. The splash is
-        /// always hidden.
+        /// A failing EventAppExit handler is ignored so that saving still happens, and so is a
+        /// history that cannot be saved, so the settings are still saved and the temp folder
+        /// cleaned; settings that cannot be saved skip the cleanup without any message. The splash
+        /// is always hidden.
         /// </summary>
         public static void Done()
         {
@@ -257,7 +258,7 @@ namespace MessageViewer
                 {
                     try
                     {
-                        NavigateHistory.Save();
+                        try { NavigateHistory.Save(); } catch { }
                         Settings.Save();
                         TempFolder.CleanUp();
                     }

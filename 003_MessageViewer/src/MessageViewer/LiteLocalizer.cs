@@ -39,8 +39,9 @@ namespace MessageViewer
                     string name = field.Name;
                     string value = field.GetValue(null) as string;
 
-                    // For example: TextAppReady, "Ready"
-                    output.Add( string.Format("{0}{1} \"{2}\"", name, _split_char, value) );
+                    // For example: TextAppReady, "Ready"; line breaks are written as \r and \n so
+                    // that each text stays on its own line.
+                    output.Add( string.Format("{0}{1} \"{2}\"", name, _split_char, value.Replace("\r", "\\r").Replace("\n", "\\n")) );
                 }
                 catch
                 {
@@ -81,8 +82,9 @@ namespace MessageViewer
 
         /// <summary>
         /// The value is everything after the first comma, so commas inside the value are kept. All
-        /// leading and trailing quotes are then removed: ` "a, b"` becomes `a, b`. A comma at the
-        /// end of the line gives an empty value.
+        /// leading and trailing quotes are then removed: ` "a, b"` becomes `a, b`, and the \r and \n
+        /// that Save wrote become line breaks again. A comma at the end of the line gives an empty
+        /// value.
         /// </summary>
         private static string _ParseValue(string src)
         {
@@ -97,6 +99,7 @@ namespace MessageViewer
                     result = result.Trim();
                     result = result.TrimStart('\"');
                     result = result.TrimEnd('\"');
+                    result = result.Replace("\\r", "\r").Replace("\\n", "\n");
                 }
             }
 

@@ -102,6 +102,7 @@ namespace MessageViewer
                         // non-empty value gives 1. The current user is checked before the local
                         // machine, and the first non-empty value wins.
                         string updatePolicy = (regKey.GetValue("UPDATE_POLICY") ?? string.Empty).ToString().ToLower();
+                        regKey.Close();
                         if (!string.IsNullOrEmpty(updatePolicy))
                         {
                             if (updatePolicy == "never")
@@ -140,7 +141,10 @@ namespace MessageViewer
             {
                 result = (regKey.GetValue(param) ?? string.Empty).ToString();
                 if (string.IsNullOrEmpty(result))
+                {
+                    regKey.Close();
                     regKey = null;
+                }
             }
 
             if (regKey == null)
@@ -149,6 +153,7 @@ namespace MessageViewer
             if (regKey != null)
             {
                 result = (regKey.GetValue(param) ?? string.Empty).ToString();
+                regKey.Close();
             }
 
             return result;
@@ -183,6 +188,7 @@ namespace MessageViewer
                     if (regKey != null)
                     {
                         object obj = regKey.GetValue("AutoUpdatePolicy");
+                        regKey.Close();
                         if (obj != null)
                         {
                             // Only a DWORD value is accepted; any other kind counts as unset (-1).
@@ -218,6 +224,7 @@ namespace MessageViewer
                     {
                         object val = (int)opt;
                         regKey.SetValue("AutoUpdatePolicy", val, RegistryValueKind.DWord);
+                        regKey.Close();
                     }
                 }
             }

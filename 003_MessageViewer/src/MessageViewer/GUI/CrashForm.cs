@@ -153,7 +153,7 @@ namespace MessageViewer.GUI
 			Controls.Add(_memotext);
 			Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
 			Name = "CrashForm";
-			Text = "CrashForm";
+			base.Text = "CrashForm";
 			Load += new System.EventHandler(CrashForm_Load);
 			((System.ComponentModel.ISupportInitialize)(_memotext.Properties)).EndInit();
 			((System.ComponentModel.ISupportInitialize)(_can_send.Properties)).EndInit();

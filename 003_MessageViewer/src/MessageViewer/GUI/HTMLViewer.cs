@@ -7,9 +7,6 @@ using MessageViewer.Helpers;
 
 namespace MessageViewer.GUI
 {
-    public delegate void HTMLViewerNavigatingHandler(HTMLViewer sender, Uri uri);
-    public delegate void HTMLViewerDragAndDropHandler(EventArgs e, HtmlElement activeElement);
-
     /// <summary>
     /// Shows an HTML message body inside a WebBrowser, lets only the browser's own load of each
     /// deployed document navigate, and forwards clicks, context-menu requests and drag starts to
@@ -61,14 +58,13 @@ namespace MessageViewer.GUI
         {
             get
             {
-                // Also true when the body holds only non-text content such as images, because
-                // InnerText is then empty.
+                // A body that holds only images is not blank, although its InnerText is empty.
                 bool ret = true;
                 HtmlDocument doc = webBrowser.Document;
                 if (null != doc)
                 {
                     HtmlElement body = webBrowser.Document.Body;
-                    if (body != null && !string.IsNullOrEmpty(body.InnerText))
+                    if (body != null && (!string.IsNullOrEmpty(body.InnerText) || body.GetElementsByTagName("img").Count > 0))
                     {
                         ret = false;
                     }
@@ -152,12 +148,15 @@ namespace MessageViewer.GUI
             webBrowser.Stop();
 
             _allow_cur_nav = true;
+            // The new document needs the handlers again.
+            _initialized = false;
             webBrowser.DocumentText = html;
         }
 
         private void webBrowser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
-            // The handlers and UI handler are hooked up only on the first completed load.
+            // The handlers and UI handler are hooked up on the first completed load of each
+            // deployed document.
             if (!_initialized)
             {
                 webBrowser.Document.ContextMenuShowing += new HtmlElementEventHandler(Document_ContextMenuShowing);
@@ -181,12 +180,12 @@ namespace MessageViewer.GUI
 
         private void webBrowser_Navigating(object sender, WebBrowserNavigatingEventArgs e)
         {
-            // Setting DocumentText starts one navigation, which this lets through. Every
-            // navigation after it, such as a clicked link, is cancelled until the next
-            // _ApplyDocument.
+            // Setting DocumentText starts one navigation, which this lets through. Unless
+            // AllowNavigate is set, every navigation after it, such as a clicked link, is
+            // cancelled until the next _ApplyDocument.
             if (_allow_cur_nav)
                 _allow_cur_nav = false;
-            else
+            else if (!_allow_navigate)
                 e.Cancel = true;
 
             // Raised for allowed and cancelled navigations alike, so the host still learns the

@@ -293,7 +293,7 @@ namespace MessageViewer.GUI
 					else
 						this.barCheckItemHTML.Checked = true;
 
-					barCheckItemPlainText.Checked = Context.PlainTextBody;
+					barCheckItemPlainText.Checked = Context.PlainTextBody && !Context.TransportHeader;
 					this.barCheckItemUseLocalTime.Checked = Context.Settings.ShowLocalTime;
 					messageViewControl.PlainTextBody = Context.PlainTextBody;
 					messageViewControl.TransportHeader = Context.TransportHeader;
@@ -364,7 +364,7 @@ namespace MessageViewer.GUI
 			barSubItemView.Caption = LiteLocalizer.Form_MainForm_Menu_View;
 
 			barCheckItemPlainText.Caption = LiteLocalizer.Form_MainForm_Menu_View_Plain;
-			this.barButtonItemTransportHeader.Caption = LiteLocalizer.Form_MainForm_Menu_Transport_Header;
+			this.barCheckItemTransportHeader.Caption = LiteLocalizer.Form_MainForm_Menu_Transport_Header;
 			this.barItemDisplayRemoteImages.Caption = LiteLocalizer.Form_MainForm_Menu_DisplayRemoteImages;
 
 			barSubItemHelp.Caption = LiteLocalizer.Form_MainForm_Menu_Help;
@@ -485,8 +485,8 @@ namespace MessageViewer.GUI
 
 		private void barButtonItemAbout_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e)
 		{
-			AboutForm dlg = new AboutForm();
-			dlg.ShowDialog(this);
+			using (AboutForm dlg = new AboutForm())
+				dlg.ShowDialog(this);
 		}
 
 		/// <summary>

@@ -423,14 +423,16 @@ namespace MessageViewer.GUI
             {
 			    if (_CheckAttachmentOpen())
 			    {
-                    FolderBrowserDialog fbd = new FolderBrowserDialog();
-					fbd.SelectedPath = Context.LastFolderToSave;
-					if (DialogResult.OK == fbd.ShowDialog())
+					using (FolderBrowserDialog fbd = new FolderBrowserDialog())
 					{
-						// The chosen folder is remembered before saving, so it is kept even if the
-						// save then fails.
-						Context.LastFolderToSave = fbd.SelectedPath;
-						Helpers.Mail.SaveAttachment(MailItem, _active_attachment, fbd.SelectedPath);
+						fbd.SelectedPath = Context.LastFolderToSave;
+						if (DialogResult.OK == fbd.ShowDialog())
+						{
+							// The chosen folder is remembered before saving, so it is kept even if the
+							// save then fails.
+							Context.LastFolderToSave = fbd.SelectedPath;
+							Helpers.Mail.SaveAttachment(MailItem, _active_attachment, fbd.SelectedPath);
+						}
 					}
                 }
             }
@@ -450,15 +452,17 @@ namespace MessageViewer.GUI
             {
 			    if (_CheckAttachmentOpen())
 			    {
-				    SaveFileDialog fd = new SaveFileDialog();
-					fd.InitialDirectory = Context.LastFolderToSave;
-					fd.FileName = MailItem.GetAttachmentFileName(_active_attachment);
-					if (DialogResult.OK == fd.ShowDialog(this))
+					using (SaveFileDialog fd = new SaveFileDialog())
 					{
-						// For Save As, the folder of the chosen file is stored, not the full file
-						// name.
-						Context.LastFolderToSave = System.IO.Path.GetDirectoryName(fd.FileName);
-						Helpers.Mail.SaveAttachmentWithPath(MailItem, _active_attachment, fd.FileName, false);
+						fd.InitialDirectory = Context.LastFolderToSave;
+						fd.FileName = MailItem.GetAttachmentFileName(_active_attachment);
+						if (DialogResult.OK == fd.ShowDialog(this))
+						{
+							// For Save As, the folder of the chosen file is stored, not the full file
+							// name.
+							Context.LastFolderToSave = System.IO.Path.GetDirectoryName(fd.FileName);
+							Helpers.Mail.SaveAttachmentWithPath(MailItem, _active_attachment, fd.FileName, false);
+						}
 					}
 				}
             }

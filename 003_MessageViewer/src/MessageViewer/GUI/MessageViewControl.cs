@@ -31,6 +31,7 @@ namespace MessageViewer.GUI
 		{
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(MessageViewControl));
             this.messageHeaderControl = new MessageViewer.GUI.MessageHeaderControl();
+            this.axMessageViewerCtl = new MessageViewer.GUI.MessageBodyControl();
             ((System.ComponentModel.ISupportInitialize)(this.axMessageViewerCtl)).BeginInit();
             this.SuspendLayout();
             // 
@@ -67,6 +68,7 @@ namespace MessageViewer.GUI
 		private System.ComponentModel.IContainer components = null;
         public MessageViewControl()
         {
+            InitializeComponent();
         }
     }
 }

@@ -9,12 +9,12 @@ namespace MessageViewer.Helpers {
   static string _temp_folder = null;
   [DllImport("kernel32", CharSet = CharSet.Auto)]
    private static extern int GetModuleFileName (
-   int hModule,
+   IntPtr hModule,
    System.Text.StringBuilder strFullPath,
    int nSize);
   
   [DllImport("kernel32", CharSet = CharSet.Auto)]
-   private static extern int GetModuleHandle (
+   private static extern IntPtr GetModuleHandle (
    string ModuleName);
   
   public static string GetApplicationFolder() {
@@ -31,7 +31,7 @@ namespace MessageViewer.Helpers {
   /// </summary>
   public static string GetModulePath(string module) {
    // Получаем указатель на модуль
-   int hModule = GetModuleHandle(module);
+   IntPtr hModule = GetModuleHandle(module);
 
    // Имя модуля возвращается в эту строку
    System.Text.StringBuilder strPathName = new System.Text.StringBuilder(1024);

@@ -93,8 +93,11 @@ namespace Zaltenor.MV.Actions {
             }
 
             if (Zaltenor.Mail.Helper.IsMailContainer(path)) {
-                // With no handler, container paths are ignored.
-                _openFileFromWindowsHandler?.HandleOpeningFilesFromWindows(_paths);
+                // With no handler, container paths are refused as the main window refuses them.
+                if (_openFileFromWindowsHandler != null)
+                    _openFileFromWindowsHandler.HandleOpeningFilesFromWindows(_paths);
+                else
+                    MessageViewer.Watcher.ShowInfo(Localizer.ErrNotSupFormat);
             } else {
                 Zaltenor.MailDex.Lib.Messaging.Message mail = MailReaderManager.Instance.ReadMessage(path, null);
                 MailHeader link = Mail.MessageToMailHeader.Wrap(mail, path);

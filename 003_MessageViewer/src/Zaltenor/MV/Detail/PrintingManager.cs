@@ -161,7 +161,8 @@ namespace Zaltenor.MV.Detail {
 
         /// <summary>
         /// Always adds a header record first and then a body record, so each message yields a pair
-        /// of records; when an exception is caught, the body record still holds the header RTF.
+        /// of records; when an exception is caught, or the body type is unknown, the body record is
+        /// empty.
         /// </summary>
         internal void AddMail(IMailItem mail) {
             using (Log log = new Log("PrintingManager.AddMail()")) {
@@ -202,8 +203,9 @@ namespace Zaltenor.MV.Detail {
                         sBuf = mail.Body;
                     } else {
                         Tracer.TraceLine("Unknown body type");
-                        // On an unknown body type the method returns before the second Add, so
-                        // this message contributes only its header record.
+                        // On an unknown body type an empty body record still follows the header,
+                        // so the page breaks stay on every second record.
+                        listDataSource.Add(new Record(_AddPartTxt(string.Empty)));
                         return;
                     }
                     // With one message the document name is its subject for Outlook files, or its
@@ -219,7 +221,7 @@ namespace Zaltenor.MV.Detail {
                     mailCounter++;
                    
                 }
-                catch (Exception e) { Tracer.TraceException(e, true, ErrorLevel.Alert); }
+                catch (Exception e) { Tracer.TraceException(e, true, ErrorLevel.Alert); sBuf = _AddPartTxt(string.Empty); }
                 listDataSource.Add(new Record(sBuf));
             }
         }

@@ -78,6 +78,8 @@ namespace Zaltenor.MV.Ribbon
 
             string filename = MailHTMLFormatter.FormatMessage(_mailItem,
                 showPlainText, timeFmt, css, showLocal);
+            // The page's folder is removed once the page has loaded.
+            _tmpPath = System.IO.Path.GetDirectoryName(filename);
 
             // Display the rendered HTML page on the underlying web browser
 

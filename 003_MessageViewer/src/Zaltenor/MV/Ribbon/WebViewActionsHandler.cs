@@ -139,9 +139,9 @@ namespace Zaltenor.MV.Ribbon
             if (m.Success)
             {
                 //a attachment link has been clicked
-                int attIndex = int.Parse(m.Groups["attachmentIndex"].Value);
-                // Indexes outside the current message's attachments are ignored rather than passed
-                // on.
+                int attIndex = int.TryParse(m.Groups["attachmentIndex"].Value, out int parsed) ? parsed : -1;
+                // Indexes outside the current message's attachments, and links with no index or one
+                // too large for an int, are ignored rather than passed on.
                 if (attIndex >= 0 && attIndex < mailItem.AttachmentCount)
                 {
                     if (mouseButton == 1) //left mouse button

@@ -118,7 +118,7 @@ namespace Zaltenor.MV.Ribbon
             {
                 // The environment is kept for building placeholder responses. It is static, so
                 // each call replaces the one before.
-                _coreWebView2Environment = CoreWebView2Environment.CreateAsync(null, EdgeDataDir, null).Result;
+                _coreWebView2Environment = await CoreWebView2Environment.CreateAsync(null, EdgeDataDir, null);
                 await webView2.EnsureCoreWebView2Async(_coreWebView2Environment);
                 if (webView2.CoreWebView2 == null)
                 {
