@@ -34,19 +34,23 @@ namespace Zaltenor.SmartFormats.Converters
                 image = System.Drawing.Image.FromFile(data.FileName);
             }
 
-            //Are we dealing with a multipage image?
-            int i = image.GetFrameCount(FrameDimension.Page);
-            // Multi-frame images such as multipage TIFFs get all frames; the others get a single
-            // element.
-            if (i > 1)
+            // The image is released, and its file unlocked, once it is on the page.
+            using (image)
             {
-                //render all frames of the image
-                AddMultipageContent(image, ref document);
-            }
-            else
-            {
-                //Assume single page image, or first page of image only will be rendered
-                AddImage(image, ref document);
+                //Are we dealing with a multipage image?
+                int i = image.GetFrameCount(FrameDimension.Page);
+                // Multi-frame images such as multipage TIFFs get all frames; the others get a single
+                // element.
+                if (i > 1)
+                {
+                    //render all frames of the image
+                    AddMultipageContent(image, ref document);
+                }
+                else
+                {
+                    //Assume single page image, or first page of image only will be rendered
+                    AddImage(image, ref document);
+                }
             }
         }
 

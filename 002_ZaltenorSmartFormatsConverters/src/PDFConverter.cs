@@ -29,6 +29,11 @@ namespace Zaltenor.SmartFormats.Converters
             catch (IOException)
             {
             }
+            catch (Exception)
+            {
+                document.Close();
+                throw;
+            }
 
             if (success)
             {
@@ -80,11 +85,16 @@ namespace Zaltenor.SmartFormats.Converters
             //Do we have a pagesize
             if (!string.IsNullOrEmpty(prop_value)) {
                 try {
-                    // An unknown name makes GetField return null, so GetValue throws a
-                    // NullReferenceException, which the ArgumentException handler does not catch.
+                    // "Custom" is no field of PageSize: its width and height, in points, come from
+                    // CustomPageWidth and CustomPageHeight. Other unknown names and unreadable
+                    // sizes keep Letter.
                     System.Reflection.FieldInfo pagesizefield = typeof(PageSize).GetField(prop_value);
-                    page_size = (PageSize)pagesizefield.GetValue(null);
-                } catch (ArgumentException) { }
+                    if (pagesizefield != null)
+                        page_size = (PageSize)pagesizefield.GetValue(null);
+                    else if (prop_value == "Custom")
+                        page_size = new PageSize(float.Parse(properties["CustomPageWidth"].Value, System.Globalization.CultureInfo.InvariantCulture),
+                            float.Parse(properties["CustomPageHeight"].Value, System.Globalization.CultureInfo.InvariantCulture));
+                } catch (ArgumentException) { } catch (FormatException) { }
             }
             prop_value = properties["Orientation"].Value;
             if (!string.IsNullOrEmpty(prop_value)) {

@@ -128,7 +128,8 @@ namespace Zaltenor.SmartFormats.Converters.MSOffice
 
             doc.Activate();
             // Documents with tracked changes are reopened writable so the revisions can be
-            // accepted and saved before conversion; this changes the file that was opened.
+            // accepted and saved before conversion; this changes the file that was opened, which
+            // Convert makes a temporary copy.
             if (doc.Revisions.Count > 0)
             {
                 object no_save = WdSaveOptions.wdDoNotSaveChanges;
@@ -220,9 +221,10 @@ namespace Zaltenor.SmartFormats.Converters.MSOffice
                 }
                 else
                 {
-                    // data is a file: convert the original file and do not delete it afterwards
-                    fileIn = null;
-                    fileIn_Value = data.FileName;
+                    // data is a file: convert a temporary copy, so the original file is never
+                    // changed, and delete the copy afterwards
+                    File.Copy(data.FileName, fileIn, true);
+                    fileIn_Value = fileIn;
                 }
 
                 string tmpWordFullName = null;
@@ -276,7 +278,7 @@ namespace Zaltenor.SmartFormats.Converters.MSOffice
                         {
                             doc = OpenDocument(tmpWordFullName);
                         }
-                        catch { return null; }
+                        catch { throw; }
                     }
 
                     try
@@ -296,23 +298,31 @@ namespace Zaltenor.SmartFormats.Converters.MSOffice
                     object newEncoding = Type.Missing;
                     try
                     {
-                        doc.SaveAs(
-                                ref outputFile, // File Name
-                                ref format, // SaveAsfileFormat
-                                ref missing, // LockComments
-                                ref missing, // Password
-                                ref isAllowOverwrite, //AddToRecentFiles 
-                                ref missing, // WritePassword
-                                ref readOnlyRecommended, //ReadOnlyRecommended
-                                ref missing, // EmbedTruetypeFonts
-                                ref missing, // SaveNativePictureFormat
-                                ref missing, // SaveformsData
-                                ref missing, // SaveAsAOCLatter
-                                ref newEncoding, // Encoding
-                                ref missing, // InsertLineBreaks
-                                ref missing, // AllowSubstitutions
-                                ref missing, // LineEnding
-                                ref missing); // AddBiDiMarks
+                        if (this.genPdfA && _format_to == "pdf")
+                        {
+                            // ARCHIVE: (ISO 19005-1) PDF/A
+                            doc.ExportAsFixedFormat(fileOut, WdExportFormat.wdExportFormatPDF, UseISO19005_1: true);
+                        }
+                        else
+                        {
+                            doc.SaveAs(
+                                    ref outputFile, // File Name
+                                    ref format, // SaveAsfileFormat
+                                    ref missing, // LockComments
+                                    ref missing, // Password
+                                    ref isAllowOverwrite, //AddToRecentFiles 
+                                    ref missing, // WritePassword
+                                    ref readOnlyRecommended, //ReadOnlyRecommended
+                                    ref missing, // EmbedTruetypeFonts
+                                    ref missing, // SaveNativePictureFormat
+                                    ref missing, // SaveformsData
+                                    ref missing, // SaveAsAOCLatter
+                                    ref newEncoding, // Encoding
+                                    ref missing, // InsertLineBreaks
+                                    ref missing, // AllowSubstitutions
+                                    ref missing, // LineEnding
+                                    ref missing); // AddBiDiMarks
+                        }
                     }
                     finally
                     {
@@ -413,7 +423,7 @@ namespace Zaltenor.SmartFormats.Converters.MSOffice
                 doc.PageSetup.Orientation = Microsoft.Office.Interop.Word.WdOrientation.wdOrientLandscape;
             }
 
-            prop = this.Properties["StandardSubset"].Value;
+            prop = this.Properties["StandardSubset"]?.Value;
             if (!string.IsNullOrEmpty(prop))
             {
                 if (prop.ToLower() == "pdf/a")
@@ -428,7 +438,7 @@ namespace Zaltenor.SmartFormats.Converters.MSOffice
             }
             // When both properties are set, the PDF/A checkbox overrides "StandardSubset", because
             // it is read last.
-            prop = this.Properties["ISO 19005-1 (PDF/A)"].Value;
+            prop = this.Properties["ISO 19005-1 (PDF/A)"]?.Value;
             if (!string.IsNullOrEmpty(prop))
             {
                 if (prop.ToLower() == "true")
@@ -472,7 +482,8 @@ namespace Zaltenor.SmartFormats.Converters.MSOffice
             {
                 // step 1:= replace all pictures source path in HTML content : String.Format("{0}_files", GenFileName);
                 // before all of doc is "filename_files/filename18.png"
-                StreamReader strRead = new StreamReader(is_data_out, Encoding.Default);
+                // The reader leaves the stream open for the writer below.
+                StreamReader strRead = new StreamReader(is_data_out, Encoding.Default, false, 1024, true);
                 string strContent = strRead.ReadToEnd();
                 strRead.Dispose();
 
@@ -494,8 +505,8 @@ namespace Zaltenor.SmartFormats.Converters.MSOffice
                 }
                 else
                 {
-                    // This throws if Word created no image folder for the document.
-                    string[] arr_files = Directory.GetFiles(fullSrcFolder);
+                    // Word creates no image folder for a document without pictures.
+                    string[] arr_files = Directory.Exists(fullSrcFolder) ? Directory.GetFiles(fullSrcFolder) : new string[0];
                     if (arr_files.Length > 0)
                     {
                         Directory.CreateDirectory(spath);
@@ -519,7 +530,8 @@ namespace Zaltenor.SmartFormats.Converters.MSOffice
                     }
                 }
 
-                // Step 5: Write out the html content
+                // Step 5: Write out the html content in place of the old
+                is_data_out.SetLength(0);
                 StreamWriter strWrite = new StreamWriter(is_data_out, Encoding.Default);
                 strWrite.Write(strContent);
                 strWrite.Flush();

@@ -225,7 +225,7 @@ namespace Zaltenor.Export.Exporters
 			bool export_all = false;
 			// A missing or unparsable "ExportAll" value counts as false; the same test in
 			// CreateCsvLine must match so the row lines up with the header.
-			if (Boolean.TryParse(Profile.FormatProperties["ExportAll"].Value, out export_all) & export_all)
+			if (Boolean.TryParse(Profile.FormatProperties["ExportAll"]?.Value, out export_all) & export_all)
 			{
 				txt += separator.ToString() +
 					"BCC" + separator.ToString() +
@@ -299,10 +299,10 @@ namespace Zaltenor.Export.Exporters
             }
 
 			bool export_all = false;
-			if (Boolean.TryParse(Profile.FormatProperties["ExportAll"].Value, out export_all) & export_all)
+			if (Boolean.TryParse(Profile.FormatProperties["ExportAll"]?.Value, out export_all) & export_all)
 			{
 				txt += separator.ToString() +
-					"\"" + CsvEscape(header.BCC.PackAddressesToString("; ")) + "\"" + separator.ToString() +
+					"\"" + CsvEscape(header.BCC != null ? header.BCC.PackAddressesToString("; ") : String.Empty) + "\"" + separator.ToString() +
 					"\"" + CsvEscape(header.CacheId.ToString()) + "\"" + separator.ToString() +
 					"\"" + CsvEscape(header.HasDeliveryTime.ToString()) + "\"" + separator.ToString() +
 					"\"" + CsvEscape(header.DeliveryTime.ToString(this.DateFormat)) + "\"" + separator.ToString() +

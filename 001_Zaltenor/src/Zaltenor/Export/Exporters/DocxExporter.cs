@@ -40,39 +40,41 @@ namespace Zaltenor.Export.Exporters
 
 				HtmlExportData html = exp.ProcessItemImpl(item, maxExportTime, false);
 
-				RichEditDocumentServer server = new RichEditDocumentServer();
+				using (RichEditDocumentServer server = new RichEditDocumentServer())
+				{
 				
-				var htmlPath = Path.Combine(html.BaseDir, html.Document);
+					var htmlPath = Path.Combine(html.BaseDir, html.Document);
 				
-				server.LoadDocument(htmlPath, DevExpress.XtraRichEdit.DocumentFormat.Html);
-				// Context.Yield is called after loading and after saving, which are the slow
-				// steps.
-				Context.Yield();
+					server.LoadDocument(htmlPath, DevExpress.XtraRichEdit.DocumentFormat.Html);
+					// Context.Yield is called after loading and after saving, which are the slow
+					// steps.
+					Context.Yield();
 
 
-				string fileName;
-				DevExpress.XtraRichEdit.DocumentFormat outputFormat;
-				if (form == Format.Docx)
-				{
-					fileName = "exported.docx";
-					outputFormat = DevExpress.XtraRichEdit.DocumentFormat.OpenXml;
-				}
-				else if (form == Format.Odt)
-				{
-					fileName = "exported.odt";
-					outputFormat = DevExpress.XtraRichEdit.DocumentFormat.OpenDocument;
-				}
-				else
-				{
-					throw new ArgumentOutOfRangeException("Format", "unknown parameter");
-				}
+					string fileName;
+					DevExpress.XtraRichEdit.DocumentFormat outputFormat;
+					if (form == Format.Docx)
+					{
+						fileName = "exported.docx";
+						outputFormat = DevExpress.XtraRichEdit.DocumentFormat.OpenXml;
+					}
+					else if (form == Format.Odt)
+					{
+						fileName = "exported.odt";
+						outputFormat = DevExpress.XtraRichEdit.DocumentFormat.OpenDocument;
+					}
+					else
+					{
+						throw new ArgumentOutOfRangeException("Format", "unknown parameter");
+					}
 
-				string path = Path.Combine(html.BaseDir, fileName);
-				server.SaveDocument(path, outputFormat);
-				Context.Yield();
-				// The output name is fixed, so each item needs its own HTML base directory for
-				// files not to overwrite each other.
-				return new FileHolderExportData(path, true);
+					string path = Path.Combine(html.BaseDir, fileName);
+					server.SaveDocument(path, outputFormat);
+					Context.Yield();
+					// The output name is fixed, so each item needs its own HTML base directory for
+					// files not to overwrite each other.
+					return new FileHolderExportData(path, true);
+				}
 			}
 			catch (Exception e)
 			{

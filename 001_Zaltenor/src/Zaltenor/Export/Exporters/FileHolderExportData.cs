@@ -17,7 +17,7 @@ namespace Zaltenor.Export.Exporters
         }
         /// <summary>
         /// The file keeps its name in the temp folder. If the move fails, the error is traced and
-        /// file stays null.
+        /// thrown on.
         /// </summary>
         public FileHolderExportData(String filepath, Boolean moveToNewLocation)
         {
@@ -34,6 +34,7 @@ namespace Zaltenor.Export.Exporters
                 {
                     var methodParameters = $"FileHolderExportData. filepath={filepath}, new_file={newPath}, Exception:{exc.Message}";
                     Tracer.TraceException(exc, methodParameters, false, ErrorLevel.Error);
+                    throw;
                 }
             }
             else

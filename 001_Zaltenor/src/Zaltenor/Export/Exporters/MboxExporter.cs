@@ -114,12 +114,12 @@ namespace Zaltenor.Export.Exporters
 				{
 					// Mbox separator line; "-" stands in when the sender is missing, and the date
 					// uses the classic "Mon Jan 1 00:00:00 2024" layout.
-					string txt = "From " + (item.Header.From?.Address ?? "-") + " " + item.Header.SubmitTimeUTC.ToString("ddd MMM d HH:mm:ss yyyy");
+					string txt = "From " + (item.Header.From?.Address ?? "-") + " " + item.Header.SubmitTimeUTC.ToString("ddd MMM d HH:mm:ss yyyy", System.Globalization.CultureInfo.InvariantCulture);
 					if (stream_writer == null)
 					{
-						// Writer is created lazily on the first message, using the system default
-						// code page.
-						_CreateStream(Encoding.Default);
+						// Writer is created lazily on the first message, in code page 1252 like the
+						// reader below, so every byte of the messages is written back unchanged.
+						_CreateStream(Encoding.GetEncoding(1252));
 					}
 					if (stream_writer != null)
 					{

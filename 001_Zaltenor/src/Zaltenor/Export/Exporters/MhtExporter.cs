@@ -52,6 +52,8 @@ namespace Zaltenor.Export.Exporters
 						{
 							using (IConvData result = conv.Convert(cdata, maxExportTime))
 							{
+								// The HTML temp files are deleted as soon as conversion returns.
+								html_data.DeleteTempData();
 								if (null == result) { return null; }
 
 								// If the converter wrote a file, that file is handed over;

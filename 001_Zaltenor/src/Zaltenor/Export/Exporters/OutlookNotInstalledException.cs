@@ -12,5 +12,9 @@ namespace Zaltenor.Export.Exporters
         /// </summary>
         /// <param name="message"></param>
         public OutlookNotInstalledException(string message) : base(message) { }
+        /// <summary>
+        /// OutlookNotInstalledException constructor with the error that caused it
+        /// </summary>
+        public OutlookNotInstalledException(string message, Exception innerException) : base(message, innerException) { }
     }
 }

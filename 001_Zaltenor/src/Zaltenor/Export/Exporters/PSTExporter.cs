@@ -92,11 +92,11 @@ namespace Zaltenor.Export.Exporters
                 _destinationRDOPstStore = LogonToStore(file, _rdoSessionDest);
                 return true;
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 // Any failure here, including a bad target path, is reported as Outlook not being
-                // installed.
-                throw new OutlookNotInstalledException(Localizer.EM_ErrorOutlookNotInstalled);
+                // installed, with the real error as its inner exception.
+                throw new OutlookNotInstalledException(Localizer.EM_ErrorOutlookNotInstalled, e);
             }
 
         }
@@ -226,8 +226,9 @@ namespace Zaltenor.Export.Exporters
 
             RDOPstStore store = null;
             // Store paths are compared case-insensitively.
-            if (_lastStore != null && _lastStore.PstPath.ToLower() == storePath.ToLower())
-                return store;
+            // A logged-off session (after FinishDocument, or a new one from Init) holds no store.
+            if (_lastStore != null && _rdoSessionSource.LoggedOn && _lastStore.PstPath.ToLower() == storePath.ToLower())
+                return _lastStore;
             if (_rdoSessionSource != null && _rdoSessionSource.LoggedOn)
             {
                 _rdoSessionSource.Logoff();
@@ -293,7 +294,9 @@ namespace Zaltenor.Export.Exporters
                     if (MailFolderPathMatch(folderPath, currentFolder))
                     {
                         // Not released here, because the caller owns the returned folder and
-                        // releases it in ProcessItem's finally.
+                        // releases it in ProcessItem's finally. The folders still queued are.
+                        while (folderStack.Count > 0)
+                            Marshal.ReleaseComObject(folderStack.Pop());
                         return currentFolder;
                     }
                     subFolders = currentFolder.Folders;

@@ -128,9 +128,10 @@ namespace Zaltenor.Export.Exporters
             }
             catch (Exception ex)
             {
-                // Write errors are only printed to the console; the row is skipped and export
-                // continues.
+                // Write errors are printed to the console and thrown on, so the caller learns
+                // that the row is missing.
                 Console.WriteLine(ex.Message);
+                throw new ExportItemException("SingleCSVExporter.Commit()", ex);
             }
         }
 

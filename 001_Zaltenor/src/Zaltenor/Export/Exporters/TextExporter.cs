@@ -56,7 +56,7 @@ namespace Zaltenor.Export.Exporters
                     var strCat = app.NameKeywords != null ? string.Join(", ", app.NameKeywords) : "Not set";
                     sb.AppendFormat("{0,20}: {1}{2}", Localizer.MailHeader_Category, strCat, Environment.NewLine);
 
-                    var recur = app.Recurring ? string.Format("Occurs {0}", (app.RecurrencePatternString == null) ? app.RecurrencePattern : app.RecurrencePattern) : "Not set";
+                    var recur = app.Recurring ? string.Format("Occurs {0}", (app.RecurrencePatternString == null) ? app.RecurrencePattern : app.RecurrencePatternString) : "Not set";
                     sb.AppendFormat("{0,20}: {1}{2}", Localizer.MailHeader_Recurrence, recur, Environment.NewLine);
                 }
                 else if (item.Header.MessageClass == MessageClass.IPMTask)

@@ -76,9 +76,14 @@ namespace Zaltenor.Export.Repositories
 
 		public override void Finish()
 		{
+			// Nodes of messages whose export failed keep an empty path and split the list; they
+			// are dropped, and the files left are merged into one node.
+			foreach (var node in _accumFilesInfo.filesList.EnumerateNodes().Where(x => string.IsNullOrEmpty(x.Value.FilePath)).ToList())
+				_accumFilesInfo.filesList.Remove(node);
 			if (_accumFilesInfo.filesList.Count > 0)
 			{
-				// By now the merges have left one node, whose file holds the combined document.
+				ProcessAvailableFiles(_accumFilesInfo.filesList.First, out _);
+				// The merges have left one node, whose file holds the combined document.
 				System.IO.File.Copy(_accumFilesInfo.filesList.ElementAt(0).FilePath, this.SingleFile, true);
 			}
 			base.Finish();
