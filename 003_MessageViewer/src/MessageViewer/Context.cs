@@ -258,7 +258,13 @@ namespace MessageViewer
                 {
                     try
                     {
-                        try { NavigateHistory.Save(); } catch { }
+                        try
+                        {
+                            NavigateHistory.Save();
+                        }
+                        catch
+                        {
+                        }
                         Settings.Save();
                         TempFolder.CleanUp();
                     }
