@@ -175,23 +175,25 @@ namespace Zaltenor.MV.Actions {
         /// </summary>
         private void _Save() {
             _CheckLicense();
-            FolderBrowserDialog fb = new FolderBrowserDialog();
-            fb.SelectedPath = _lastFolder;
-            if (DialogResult.OK == fb.ShowDialog(Context.MainForm)) {
-                _lastFolder = fb.SelectedPath;
-                string path = Path.Combine(fb.SelectedPath, _AttachmentFileName(_index));
-                _SaveOne(_index, path);
+            using (FolderBrowserDialog fb = new FolderBrowserDialog()) {
+                fb.SelectedPath = _lastFolder;
+                if (DialogResult.OK == fb.ShowDialog(Context.MainForm)) {
+                    _lastFolder = fb.SelectedPath;
+                    string path = Path.Combine(fb.SelectedPath, _AttachmentFileName(_index));
+                    _SaveOne(_index, path);
+                }
             }
         }
 
         private void _SaveAs() {
             _CheckLicense();
-            SaveFileDialog sfd = new SaveFileDialog();
-            sfd.InitialDirectory = _lastFolder;
-            sfd.FileName = _AttachmentFileName(_index);
-            if (DialogResult.OK == sfd.ShowDialog(Context.MainForm)) {
-                _lastFolder = Path.GetDirectoryName(sfd.FileName);
-                _mail.SaveAttachment(_index, sfd.FileName);
+            using (SaveFileDialog sfd = new SaveFileDialog()) {
+                sfd.InitialDirectory = _lastFolder;
+                sfd.FileName = _AttachmentFileName(_index);
+                if (DialogResult.OK == sfd.ShowDialog(Context.MainForm)) {
+                    _lastFolder = Path.GetDirectoryName(sfd.FileName);
+                    _mail.SaveAttachment(_index, sfd.FileName);
+                }
             }
         }
 
@@ -202,18 +204,19 @@ namespace Zaltenor.MV.Actions {
         private void _SaveAll() {
             if (_mail.AttachmentCount > 0) {
                 _CheckLicense();
-                FolderBrowserDialog fb = new FolderBrowserDialog();
-                fb.SelectedPath = _lastFolder;
-                var dlgResult = fb.ShowDialog(Context.MainForm);
-                if (DialogResult.OK == dlgResult) {
-                    _lastFolder = fb.SelectedPath;
-                    System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
-                    try {
-                        for (int i = 0; i < _mail.AttachmentCount; i++) {
-                            _SaveOne(i, Path.Combine(_lastFolder, _AttachmentFileName(i)));
+                using (FolderBrowserDialog fb = new FolderBrowserDialog()) {
+                    fb.SelectedPath = _lastFolder;
+                    var dlgResult = fb.ShowDialog(Context.MainForm);
+                    if (DialogResult.OK == dlgResult) {
+                        _lastFolder = fb.SelectedPath;
+                        System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
+                        try {
+                            for (int i = 0; i < _mail.AttachmentCount; i++) {
+                                _SaveOne(i, Path.Combine(_lastFolder, _AttachmentFileName(i)));
+                            }
+                        } finally {
+                            System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Arrow;
                         }
-                    } finally {
-                        System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Arrow;
                     }
                 }
             }
