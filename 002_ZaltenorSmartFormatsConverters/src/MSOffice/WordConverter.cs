@@ -128,8 +128,8 @@ namespace Zaltenor.SmartFormats.Converters.MSOffice
 
             doc.Activate();
             // Documents with tracked changes are reopened writable so the revisions can be
-            // accepted and saved before conversion; this changes the file that was opened, which
-            // Convert makes a temporary copy.
+            // accepted and saved before conversion; this changes the file that was opened, so
+            // Convert hands in a temporary copy.
             if (doc.Revisions.Count > 0)
             {
                 object no_save = WdSaveOptions.wdDoNotSaveChanges;
