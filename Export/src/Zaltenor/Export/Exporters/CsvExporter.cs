@@ -55,39 +55,39 @@ namespace Zaltenor.Export.Exporters
                 exportData.Save(path);
 
 				bool zipTarget = Profile.ZipTarget;
-				List<string> sp = null;
+				List<string> savedPaths = null;
 				if (zipTarget)
 				{
-					sp = new List<string>();
+					savedPaths = new List<string>();
 				}
 				string pathToZip = string.Empty;
-				// When zipping, sp collects the full paths of saved files so they can be turned
+				// When zipping, savedPaths collects the full paths of saved files so they can be turned
 				// into entry names relative to the target folder.
-				exportData.Save(path, sp);
+				exportData.Save(path, savedPaths);
 				pathToZip = System.IO.Path.GetDirectoryName(path);
 
-				if (sp != null)
+				if (savedPaths != null)
 				{
-					for (int j = 0; j < sp.Count; j++)
+					for (int j = 0; j < savedPaths.Count; j++)
 					{
-						string tmpS = string.Empty;
-						if (sp[j].StartsWith(pathToZip + "\\", StringComparison.InvariantCultureIgnoreCase))
+						string relativePath = string.Empty;
+						if (savedPaths[j].StartsWith(pathToZip + "\\", StringComparison.InvariantCultureIgnoreCase))
 						{
 							// Example: pathToZip "C:\out" and "C:\out\a\b.csv" give "a\b.csv";
 							// paths outside that folder keep only their file name.
-							tmpS = sp[j].Substring(pathToZip.Length + 1, sp[j].Length - pathToZip.Length - 1);
-							if (!string.IsNullOrEmpty(tmpS))
+							relativePath = savedPaths[j].Substring(pathToZip.Length + 1, savedPaths[j].Length - pathToZip.Length - 1);
+							if (!string.IsNullOrEmpty(relativePath))
 							{
-								sp[j] = tmpS;
+								savedPaths[j] = relativePath;
 							}
 							else
 							{
-								sp[j] = System.IO.Path.GetFileName(sp[j]);
+								savedPaths[j] = System.IO.Path.GetFileName(savedPaths[j]);
 							}
 						}
 						else
 						{
-							sp[j] = System.IO.Path.GetFileName(sp[j]);
+							savedPaths[j] = System.IO.Path.GetFileName(savedPaths[j]);
 						}
 					}
 				}
@@ -97,7 +97,7 @@ namespace Zaltenor.Export.Exporters
 					string zipPath = System.IO.Path.ChangeExtension(path, ".zip");
 					zipPath = exportHelper.CheckFileSystemObject(zipPath, true, ExportHelper.TargetType.File);
                     
-                    exportHelper.ZipTarget(Profile, zipPath, pathToZip, sp.ToArray());
+                    exportHelper.ZipTarget(Profile, zipPath, pathToZip, savedPaths.ToArray());
 				}
 			}
 			catch (ExportItemException ei)
@@ -130,29 +130,29 @@ namespace Zaltenor.Export.Exporters
 			// header.
 			if (item.AttachmentCount > 0 & SaveAttachments)
 			{
-				string newName = "";
+				string savedNames = "";
 				for (int k = 0; k < storedFiles.Count; k++)
 				{
-					newName += storedFiles[k].name;
+					savedNames += storedFiles[k].name;
 					if (k != (storedFiles.Count - 1))
 					{
-						newName += "\r\n";
+						savedNames += "\r\n";
 					}
 				}
 
-				txt += separator + "\"" + CsvEscape(newName) + "\"";
+				txt += separator + "\"" + CsvEscape(savedNames) + "\"";
 
-				string attListS = "";
+				string attachmentSizes = "";
 				for (int k = 0; k < storedFiles.Count; k++)
 				{
-					attListS += storedFiles[k].size;
+					attachmentSizes += storedFiles[k].size;
 					if (k != (storedFiles.Count - 1))
 					{
-						attListS += "\r\n";
+						attachmentSizes += "\r\n";
 					}
 				}
 
-			    txt += separator + "\"" + CsvEscape(attListS) + "\"";
+			    txt += separator + "\"" + CsvEscape(attachmentSizes) + "\"";
 
 				txt += separator + "\"" + CsvEscape(storedFiles.Count.ToString()) + "\"";
 			}
@@ -269,7 +269,7 @@ namespace Zaltenor.Export.Exporters
 			// DateFormat is split at its first space into date and time parts; with no space both
 			// are empty, and ToString("") gives the general format.
 			string dStr = GetDateFormatPart(DateFormat);
-			string tStr = GeTimeFormatPart(DateFormat);
+			string tStr = GetTimeFormatPart(DateFormat);
 
 			String fromName = header.From != null ? header.From.Name : String.Empty;
 			String fromAddr = (header.From != null && header.From.Address != null) ? header.From.Address : String.Empty;
@@ -409,7 +409,7 @@ namespace Zaltenor.Export.Exporters
 			return res;
 		}
 
-		string GeTimeFormatPart(string dateTimeFormat)
+		string GetTimeFormatPart(string dateTimeFormat)
 		{
 			string res = String.Empty;
 

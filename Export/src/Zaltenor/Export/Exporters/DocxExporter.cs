@@ -17,12 +17,12 @@ namespace Zaltenor.Export.Exporters
 			Odt
 		}
 
-		Format form;
+		Format format;
 
 		public DocxExporter(ExportProfile profile, Format format, string dateFormat)
 			: base(profile, dateFormat)
 		{
-			form = format;
+			this.format = format;
 		}
 
 		Factory fac = new Factory();
@@ -53,12 +53,12 @@ namespace Zaltenor.Export.Exporters
 
 					string fileName;
 					DevExpress.XtraRichEdit.DocumentFormat outputFormat;
-					if (form == Format.Docx)
+					if (format == Format.Docx)
 					{
 						fileName = "exported.docx";
 						outputFormat = DevExpress.XtraRichEdit.DocumentFormat.OpenXml;
 					}
-					else if (form == Format.Odt)
+					else if (format == Format.Odt)
 					{
 						fileName = "exported.odt";
 						outputFormat = DevExpress.XtraRichEdit.DocumentFormat.OpenDocument;

@@ -153,9 +153,9 @@ namespace Zaltenor.Export.Exporters
 
         public override void Save(string path)
         {
-            var t = new SimpleExporterHelper();
+            var helper = new SimpleExporterHelper();
             // The path is checked for length before any directory is created.
-            t.assertLongPath(path);
+            helper.assertLongPath(path);
 
             string parent = Path.GetDirectoryName(path);
             if (!Directory.Exists(parent))

@@ -6,7 +6,7 @@ using System.IO;
 namespace Zaltenor.Export.Exporters
 {
     /// <summary>
-    /// Export data class for HTML format exporter. Needed for mthcod for saving export data in complex 
+    /// Export data class for HTML format exporter. Needed for method for saving export data in complex 
     /// (folders) or simple (one file) cases
     /// </summary>
     internal class HtmlExportData : BaseExportData
@@ -26,7 +26,7 @@ namespace Zaltenor.Export.Exporters
         bool clearOnExit;
 
 		/// <summary>
-		/// Gets the base directory (where gneratd files are).
+		/// Gets the base directory (where generated files are).
 		/// </summary>
 		/// <remarks>
 		/// <para>
