@@ -4,7 +4,6 @@ using System.IO;
 using Zaltenor.Mail;
 using Zaltenor.Export;
 using Zaltenor.Export.MailDexExporters;
-using AbstractRepository = Zaltenor.Export.Repositories.FolderRepository;
 using Zaltenor.Toys;
 using Zaltenor.Export.Exporters;
 using Zaltenor.SmartFormats;

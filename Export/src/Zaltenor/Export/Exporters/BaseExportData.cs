@@ -22,7 +22,6 @@ namespace Zaltenor.Export.Exporters
         {
             lock(lockerEnsureDestinationDirectory)
             {
-                const bool retVal = true;
                 var helper = new SimpleExporterHelper();
                 helper.assertLongPath(filepath);
 
@@ -42,7 +41,7 @@ namespace Zaltenor.Export.Exporters
                 }
 
                 // Always true; failures surface only as exceptions.
-                return retVal;
+                return true;
             }
         }
 
@@ -88,7 +87,7 @@ namespace Zaltenor.Export.Exporters
                 {
                     if (data!=null)
                     {
-                        ((IDisposable)data).Dispose();
+                        data.Dispose();
                     }
                 }
 

@@ -27,7 +27,7 @@ namespace Zaltenor.Export.Exporters
         }
         public override void Save(String path)
         {
-            ConvDataExportData.EnsureDestinationDirectory(path);
+            EnsureDestinationDirectory(path);
             this.data.Save(path);
         }
     }

@@ -14,7 +14,7 @@ namespace Zaltenor.Export.Exporters
         /// </summary>
         public override IExportData ProcessItem(IMailItem item, DateTime maxExportTime)
         {
-            string path = System.IO.Path.Combine(TempFolder.CreateFolder(), System.IO.Path.GetFileName("exported.eml"));
+            string path = System.IO.Path.Combine(TempFolder.CreateFolder(), "exported.eml");
             item.SaveToEML(path);
 
             // false leaves the file where it is; Save copies it to the destination.

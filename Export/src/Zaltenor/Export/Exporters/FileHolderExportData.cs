@@ -48,7 +48,7 @@ namespace Zaltenor.Export.Exporters
         }
         public override void Save(String path)
         {
-            ConvDataExportData.EnsureDestinationDirectory(path);
+            EnsureDestinationDirectory(path);
             // true overwrites any existing destination file.
             File.Copy(file, path, true);
         }

@@ -63,7 +63,7 @@ namespace Zaltenor.Export.Exporters
 
         public virtual object Clone()
         {
-            return MemberwiseClone() as PSTExporter;
+            return MemberwiseClone();
         }
 
         public void Commit(string path, IMailItem item, List<FileData> storedFiles)
@@ -169,11 +169,11 @@ namespace Zaltenor.Export.Exporters
                         RDOItems coll = destFolder.Items as RDOItems;
                         destMessage = coll.Add() as RDOMail;
                         // This creates a *sent* message filled out with MIME data from
-                        // the mesage file. It's used to import an externally built MIME
+                        // the message file. It's used to import an externally built MIME
                         // message to Outlook.
                         //
                         // For details, see http://www.interoperabilitybridges.com/redemption-library/docs/en/c_rdoitem_import.html
-                        ((RDOMail)destMessage).Import(tempMsgFile, rdoSaveAsType.olRFC822);
+                        destMessage.Import(tempMsgFile, rdoSaveAsType.olRFC822);
                         // Set sent status.
                         destMessage.Sent = true;
                         // Save the message.
@@ -238,10 +238,10 @@ namespace Zaltenor.Export.Exporters
             return store;
         }
 
-        private RDOPstStore LogonToStore(string pstPath, RDOSession rDOSession)
+        private RDOPstStore LogonToStore(string pstPath, RDOSession rdoSession)
         {
 
-            return rDOSession.LogonPstStore(pstPath, Missing.Value, Missing.Value, Missing.Value, Missing.Value) as RDOPstStore;
+            return rdoSession.LogonPstStore(pstPath, Missing.Value, Missing.Value, Missing.Value, Missing.Value) as RDOPstStore;
         }
         private RDOFolder2 FindOrCreateDestFolder(string folderPath, RDOPstStore store)
         {
@@ -256,14 +256,14 @@ namespace Zaltenor.Export.Exporters
                 foreach (string folderName in folderNameParts)
                 {
                     folderFullPath.Append("/");
-                    folderFullPath.Append($"{folderName}");
+                    folderFullPath.Append(folderName);
                     // Each prefix is looked up first, so "/ROOT/X/Y" resolves "/ROOT" to the IPM
                     // root and only creates the levels that are missing beneath it.
                     destFolder = FindDestFolder(folderFullPath.ToString(), store);
                     if (destFolder == null)
                     {
                         // New folders are created as mail folders.
-                        newFolder = (newFolder.Folders.Add($"{folderName}", rdoDefaultFolders.olFolderInbox)) as RDOFolder2;
+                        newFolder = (newFolder.Folders.Add(folderName, rdoDefaultFolders.olFolderInbox)) as RDOFolder2;
                     }
                     else
                     {

@@ -53,8 +53,7 @@ namespace Zaltenor.Export.Exporters
         {
             // Shallow copy: clones share the same writer and stream, so all of them write to one
             // CSV file.
-            SingleCSVExporter result = (SingleCSVExporter)MemberwiseClone();
-            return result;
+            return MemberwiseClone();
         }
 
         /// <summary>

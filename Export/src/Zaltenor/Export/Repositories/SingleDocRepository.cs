@@ -45,14 +45,12 @@ namespace Zaltenor.Export.Repositories
 				LinkedListNode<AccumulatorTempFileInfo> cur;
 				try
 				{
-					var entryId = currentData.Item.Header.EntryId;
-
 					// The node is matched on both Filename and EntryId; if none matches, cur is
 					// null, the next line throws, and that is reported as "Cannot find file node".
 					cur = _accumFilesInfo.filesList.EnumerateNodes().Where(x => x.Value.MailItem.Header.Filename == currentData.Item.Header.Filename
 													  && x.Value.MailItem.Header.EntryId == currentData.Item.Header.EntryId).FirstOrDefault();
 					cur.Value.FilePath = currentFileName;
-					var next = (LinkedListNode<AccumulatorTempFileInfo>)null;
+					LinkedListNode<AccumulatorTempFileInfo> next = null;
 					var bAllSucceed = false;
 					// Each pass merges the run of ready, non-busy nodes around cur and continues
 					// from its end node; the loop stops once that run shrinks to cur alone.
@@ -117,7 +115,6 @@ namespace Zaltenor.Export.Repositories
 			var curNode = startMarker;
 
 			//we need to combine everything between but not including endMarker
-			curNode = startMarker;
 			// Each step combines the current file into the next node's file and drops the current
 			// node, so the merged result moves forward until it reaches endMarker.
 			while(curNode != endMarker)
