@@ -38,10 +38,10 @@ namespace Zaltenor.SmartFormats.Converters
             using (image)
             {
                 //Are we dealing with a multipage image?
-                int i = image.GetFrameCount(FrameDimension.Page);
+                int frameCount = image.GetFrameCount(FrameDimension.Page);
                 // Multi-frame images such as multipage TIFFs get all frames; the others get a single
                 // element.
-                if (i > 1)
+                if (frameCount > 1)
                 {
                     //render all frames of the image
                     AddMultipageContent(image, ref document);

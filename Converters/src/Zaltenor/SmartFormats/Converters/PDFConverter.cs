@@ -47,13 +47,13 @@ namespace Zaltenor.SmartFormats.Converters
             this.Properties = Factory.DefaultProperties("pdf");
         }
         internal static void FillDefaultProperties(PropertyStorage properties) {
-            Type pagesize_enum = typeof(Winnovative.PdfCreator.PageSize);
+            Type pagesize_type = typeof(Winnovative.PdfCreator.PageSize);
             // Every public field of the PageSize type becomes a choice, and "Custom" is added when
             // it is not among them.
-            System.Reflection.FieldInfo[] enum_names = pagesize_enum.GetFields();
-            List<string> list_strings = new List<string>(enum_names.Length);
-            foreach (System.Reflection.FieldInfo eachstring in enum_names) {
-                list_strings.Add(eachstring.Name);
+            System.Reflection.FieldInfo[] pagesize_fields = pagesize_type.GetFields();
+            List<string> list_strings = new List<string>(pagesize_fields.Length);
+            foreach (System.Reflection.FieldInfo field in pagesize_fields) {
+                list_strings.Add(field.Name);
             }
             if (list_strings.IndexOf("Custom") == -1)
                 list_strings.Add("Custom");
