@@ -32,7 +32,7 @@ namespace Zaltenor.SmartFormats.Converters
             {
                 page_reader = new StreamReader(data.FileName, true);
             }
-            using (StreamReader tr = page_reader)
+            using (page_reader)
             {
                 // a monospaced font keeps the line layout of the text file
                 Font font = new Font(FontFamily.GenericMonospace, 10, GraphicsUnit.Point);
@@ -44,14 +44,13 @@ namespace Zaltenor.SmartFormats.Converters
 
                 TextElement element;
                 // an empty text gets a line break so the page is not empty
-                const float desiredX = dx;
                 if (string.IsNullOrEmpty(str_content))
                 {
-                    element = new TextElement(desiredX, current_height, "\n", f1);
+                    element = new TextElement(dx, current_height, "\n", f1);
                 }
                 else
                 {
-                    element = new TextElement(desiredX, current_height, str_content, f1);
+                    element = new TextElement(dx, current_height, str_content, f1);
                 }
                 AddElementResult result = document.Pages[document.Pages.Count - 1].AddElement(element);
 

@@ -196,7 +196,6 @@ namespace Zaltenor.SmartFormats.Converters.MSOffice
                 word.DisplayAlerts = WdAlertLevel.wdAlertsNone;
 
                 // File or Stream?
-                string fileIn_Value;
                 // Stream input is first written to a temporary file, because Word can only open
                 // files by path.
                 if ((data.Status & ConvDataState.Stream) != 0)
@@ -217,14 +216,12 @@ namespace Zaltenor.SmartFormats.Converters.MSOffice
                     }
 
                     data.Save(fileIn);
-                    fileIn_Value = fileIn;
                 }
                 else
                 {
                     // data is a file: convert a temporary copy, so the original file is never
                     // changed, and delete the copy afterwards
                     File.Copy(data.FileName, fileIn, true);
-                    fileIn_Value = fileIn;
                 }
 
                 string tmpWordFullName = null;
@@ -236,7 +233,7 @@ namespace Zaltenor.SmartFormats.Converters.MSOffice
                     {
                         throw new Exception("Office 2010 detected, use Trusted Location");
                     }
-                    doc = OpenDocument(fileIn_Value);
+                    doc = OpenDocument(fileIn);
                 }
                 catch (Exception ex)
                 {
@@ -249,7 +246,7 @@ namespace Zaltenor.SmartFormats.Converters.MSOffice
                     // The copy keeps the source extension so that Word picks the right import
                     // format.
                     string filename = "MessageExport_DOC_Template";
-                    string ext = Path.GetExtension(fileIn_Value);
+                    string ext = Path.GetExtension(fileIn);
                     if (!string.IsNullOrEmpty(ext))
                     {
                         filename += ext;
@@ -266,12 +263,12 @@ namespace Zaltenor.SmartFormats.Converters.MSOffice
                         data_tmpDoc = ConvData.HoldFile(tmpWordFullName);
                         try
                         {
-                            File.Copy(fileIn_Value, tmpWordFullName, true);
+                            File.Copy(fileIn, tmpWordFullName, true);
                         }
                         catch (Exception) 
                         {
                             // file - copy issue
-                            tmpWordFullName = fileIn_Value;
+                            tmpWordFullName = fileIn;
                         }
 
                         try
@@ -291,9 +288,8 @@ namespace Zaltenor.SmartFormats.Converters.MSOffice
 
                     object outputFile = fileOut;
                     object format = StrToFormat(_format_to);
-                    // This false value goes to the AddToRecentFiles parameter, so the output is
-                    // not added to Word's recent files list.
-                    object isAllowOverwrite = false;
+                    // The output is not added to Word's recent files list.
+                    object addToRecentFiles = false;
                     object readOnlyRecommended = true;
                     object newEncoding = Type.Missing;
                     try
@@ -310,7 +306,7 @@ namespace Zaltenor.SmartFormats.Converters.MSOffice
                                     ref format, // SaveAsfileFormat
                                     ref missing, // LockComments
                                     ref missing, // Password
-                                    ref isAllowOverwrite, //AddToRecentFiles 
+                                    ref addToRecentFiles, //AddToRecentFiles 
                                     ref missing, // WritePassword
                                     ref readOnlyRecommended, //ReadOnlyRecommended
                                     ref missing, // EmbedTruetypeFonts
@@ -401,21 +397,21 @@ namespace Zaltenor.SmartFormats.Converters.MSOffice
                         // for Page Width
 
                         float floatWidth = 0.0f;
-                        float floatHeights = 0.0f;
+                        float floatHeight = 0.0f;
                         if (float.TryParse(arrStr[0], NumberStyles.Float, nfi, out floatWidth) &&
-                            float.TryParse(arrStr[1], NumberStyles.Float, nfi, out floatHeights))
+                            float.TryParse(arrStr[1], NumberStyles.Float, nfi, out floatHeight))
                         {
-                            if ((floatWidth > 0) && (floatHeights > 0))
+                            if ((floatWidth > 0) && (floatHeight > 0))
                             {
                                 doc.PageSetup.PageWidth = floatWidth;
-                                doc.PageSetup.PageHeight = floatHeights;
+                                doc.PageSetup.PageHeight = floatHeight;
                             }
                         }
                     }
                 }
             }
 
-            // set Windnowns page as a standard default.
+            // set Windows page as a standard default.
             doc.PageSetup.Orientation = Microsoft.Office.Interop.Word.WdOrientation.wdOrientPortrait;
             prop = this.Properties["Orientation"].Value;
             if (!string.IsNullOrEmpty(prop) && prop.ToLower() == "landscape")
@@ -477,7 +473,7 @@ namespace Zaltenor.SmartFormats.Converters.MSOffice
         /// </summary>
         private void CustomSaveHtml(IConvData data_out, string fileOut)
         {
-            // customxation for output HTML file, Word orignally created for some sub-files
+            // customization for output HTML file, Word originally created for some sub-files
             using (Stream is_data_out = data_out.Stream)
             {
                 // step 1:= replace all pictures source path in HTML content : String.Format("{0}_files", GenFileName);
