@@ -315,8 +315,8 @@ namespace MessageViewer
                 Zaltenor.Mail.IMailItem mailFile = null;
                 try
                 {
-                    MailDex.Lib.Messaging.Message messsage = MailDex.Lib.Util.MailReaderManager.Instance.ReadMessage(file, null);
-                    mailFile = new Zaltenor.MV.Mail.MessageMailItem(messsage, file);
+                    MailDex.Lib.Messaging.Message message = MailDex.Lib.Util.MailReaderManager.Instance.ReadMessage(file, null);
+                    mailFile = new Zaltenor.MV.Mail.MessageMailItem(message, file);
                     if (mailFile == null)
                         throw new EnvironmentException(LiteLocalizer.ErrCantReadMessage);
                 }

@@ -11,7 +11,7 @@ namespace MessageViewer
 {
     public static class Updater
     {
-        #region Propertyes
+        #region Properties
 
         public static string UpdateLauncher
         {
@@ -56,13 +56,13 @@ namespace MessageViewer
         {
             try
             {
-                int option = _CheckCaphionUpdaterOption();
+                int option = _CheckCaphyonUpdaterOption();
                 if (option == -1)
                 {
                     option = _CheckInstallUpdaterOption();
                     if (option != -1)
                     {
-                        _SaveCaphionUpdaterOption(option);
+                        _SaveCaphyonUpdaterOption(option);
                     }
                 }
             }
@@ -159,7 +159,7 @@ namespace MessageViewer
             return result;
         }
 
-        private static string _CaphionUpdaterKeyString()
+        private static string _CaphyonUpdaterKeyString()
         {
             string result = null;
 
@@ -174,12 +174,12 @@ namespace MessageViewer
             return result;
         }
 
-        private static int _CheckCaphionUpdaterOption()
+        private static int _CheckCaphyonUpdaterOption()
         {
             int option = -1;
             try
             {
-                string keyString = _CaphionUpdaterKeyString();
+                string keyString = _CaphyonUpdaterKeyString();
                 if (!string.IsNullOrEmpty(keyString))
                 {
                     RegistryKey regKey = null;
@@ -207,11 +207,11 @@ namespace MessageViewer
             return option;
         }
 
-        private static void _SaveCaphionUpdaterOption(int opt)
+        private static void _SaveCaphyonUpdaterOption(int opt)
         {
             try
             {
-                string keyString = _CaphionUpdaterKeyString();
+                string keyString = _CaphyonUpdaterKeyString();
                 if (!string.IsNullOrEmpty(keyString))
                 {
                     RegistryKey regKey = null;
@@ -222,8 +222,7 @@ namespace MessageViewer
 
                     if (regKey != null)
                     {
-                        object val = (int)opt;
-                        regKey.SetValue("AutoUpdatePolicy", val, RegistryValueKind.DWord);
+                        regKey.SetValue("AutoUpdatePolicy", opt, RegistryValueKind.DWord);
                         regKey.Close();
                     }
                 }

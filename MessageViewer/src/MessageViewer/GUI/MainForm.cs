@@ -36,9 +36,9 @@ namespace MessageViewer.GUI
 			{
 				LoadSettings();
 				_Localize();
-				IZoomInfoProcessor izip = new Zaltenor.MV.Ribbon.Controls.ZoomInfoProcessor(
+				IZoomInfoProcessor zoomInfoProcessor = new Zaltenor.MV.Ribbon.Controls.ZoomInfoProcessor(
 					this.beiZoom.Manager, this.messageViewControl);
-				this.zoomManager = new ZoomManager(izip, beiZoom);
+				this.zoomManager = new ZoomManager(zoomInfoProcessor, beiZoom);
 				this.repositoryItemComboBox1.KeyDown += this.repositoryItemComboBox1_KeyDown;
 				this.repositoryItemComboBox1.EditValueChanged += this.repositoryItemComboBox1_EditValueChanged;
 				NavigateHistory.Fill(this.repositoryItemComboBox1.Items);
@@ -257,7 +257,7 @@ namespace MessageViewer.GUI
 				// When the stored LayoutVersion differs from the one in a saved layout, the
 				// LayoutUpgrade handler resets the main menu.
 				barManager1.LayoutVersion = MessageViewer.Properties.Settings.Default.LayoutVersion;
-				barManager1.LayoutUpgrade += this._LayoutUpgadeEventHandler;
+				barManager1.LayoutUpgrade += this._LayoutUpgradeEventHandler;
 				if (System.IO.File.Exists(_properties_file))
 				{
 					// A form saved as minimized reopens maximized, so it never starts invisible on
@@ -391,7 +391,7 @@ namespace MessageViewer.GUI
 
 		#region Private
 
-		private void _LayoutUpgadeEventHandler(object sender, DevExpress.Utils.LayoutUpgradeEventArgs e)
+		private void _LayoutUpgradeEventHandler(object sender, DevExpress.Utils.LayoutUpgradeEventArgs e)
 		{
 			barManager1.MainMenu.Reset();
 		}

@@ -21,7 +21,7 @@ namespace Zaltenor.MV.Actions {
     /// Действие, открыть папки и письма из команды программы
     /// </summary>
     public class ActionOpenPaths:Toys.Action {
-        #region Fieldz
+        #region Fields
         private ICollection<string> _paths = null;
         private Forms.IOpenFileFromWindowsHandler _openFileFromWindowsHandler = null;
         #endregion
@@ -67,7 +67,7 @@ namespace Zaltenor.MV.Actions {
         }
         #endregion
 
-        #region Methody
+        #region Methods
 
         /// <summary>
         /// Выполнить действие
@@ -86,7 +86,7 @@ namespace Zaltenor.MV.Actions {
             try {
                 // Reads the attributes only to check that the path exists and can be reached; on
                 // failure the error is traced and the action stops.
-                FileAttributes fileAttr = System.IO.File.GetAttributes(path);
+                System.IO.File.GetAttributes(path);
             } catch (Exception e) {
                 Toys.Tracer.TraceException(e, true, Toys.ErrorLevel.Alert);
                 return;
@@ -113,7 +113,7 @@ namespace Zaltenor.MV.Actions {
     /// Действие, открыть письмо в отдельном окне
     /// </summary>
     public class ActionOpenSeparate:Toys.Action {
-        #region Fieldz
+        #region Fields
         private MailLink _link = null;
         #endregion
 
@@ -128,7 +128,7 @@ namespace Zaltenor.MV.Actions {
         }
         #endregion
 
-        #region Methody
+        #region Methods
         /// <summary>
         /// Выполнить действие
         /// </summary>
@@ -138,12 +138,12 @@ namespace Zaltenor.MV.Actions {
 
                 // Assumes the link is a MailHeader; any other type gives null, and the exception
                 // that follows is traced.
-                MailHeader mhLinkPtr = _link as MailHeader;
+                MailHeader header = _link as MailHeader;
 
-                if (Helper.IsMailContainer(mhLinkPtr.SourceFormat)) {
-                    emailItem = Helper.GetMailFromHeader(mhLinkPtr);
+                if (Helper.IsMailContainer(header.SourceFormat)) {
+                    emailItem = Helper.GetMailFromHeader(header);
                 } else {
-                    emailItem = new Mail.MessageMailItem(mhLinkPtr);
+                    emailItem = new Mail.MessageMailItem(header);
                 }
 
 

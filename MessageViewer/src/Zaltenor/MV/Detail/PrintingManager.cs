@@ -20,7 +20,7 @@ namespace Zaltenor.MV.Detail {
     /// band.
     /// </summary>
     internal class PrintingManager:XtraReport {
-        #region Fieldz
+        #region Fields
         private DetailBand Detail;
         private XRControlStyle xrControlStyle1;
         private TopMarginBand topMarginBand1;
@@ -62,16 +62,16 @@ namespace Zaltenor.MV.Detail {
         /// </summary>
         internal void PreviewFormEx_Load(object sender, EventArgs e) {
             using(Log log = new Log("PrintingManager.PreviewFormEx_Load()")) {
-                PrintPreviewFormEx pref = (PrintPreviewFormEx) sender;
-                pref.PrintingSystem.ExecCommand(PrintingSystemCommand.EditPageMargins, new object[] { true });
-                pref.PrintControl.ExecCommand(PrintingSystemCommand.EditPageMargins, new object[] { true });
+                PrintPreviewFormEx previewForm = (PrintPreviewFormEx) sender;
+                previewForm.PrintingSystem.ExecCommand(PrintingSystemCommand.EditPageMargins, new object[] { true });
+                previewForm.PrintControl.ExecCommand(PrintingSystemCommand.EditPageMargins, new object[] { true });
             }
         }        
 
         #endregion
      
 
-        #region Methody
+        #region Methods
         private string DocumentName {
             get {
                 return _docName;
@@ -232,8 +232,8 @@ namespace Zaltenor.MV.Detail {
         /// </summary>
         internal void Print(bool print_dialog) {
             using (Log log = new Log("PrintingManager.Print()")) {
-                PrinterSettings.StringCollection pc2 = PrinterSettings.InstalledPrinters;
-                if (pc2.Count == 0) {
+                PrinterSettings.StringCollection printers = PrinterSettings.InstalledPrinters;
+                if (printers.Count == 0) {
                     NotifyBox.ShowWarning(Localizer.Action_PrintMail_DefaultPrinterIsAbsent);
                     return;
                 }
@@ -271,8 +271,8 @@ namespace Zaltenor.MV.Detail {
                                                        };
                     PrintingSystem.SetCommandVisibility(commands,
                             CommandVisibility.None);
-                    PrinterSettings.StringCollection pc2 = PrinterSettings.InstalledPrinters;
-                    if (pc2.Count == 0) {
+                    PrinterSettings.StringCollection printers = PrinterSettings.InstalledPrinters;
+                    if (printers.Count == 0) {
                         commands = new PrintingSystemCommand[]   {
                                                                        PrintingSystemCommand.Print,
                                                                        PrintingSystemCommand.PrintFile

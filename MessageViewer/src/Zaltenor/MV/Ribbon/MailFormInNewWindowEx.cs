@@ -103,9 +103,9 @@ namespace Zaltenor.MV.Ribbon
                 _forms[item.ToString()].BringToFront();
                 return;
             }
-            MailFormInNewWindowEx m = new MailFormInNewWindowEx();
-            m.DisplayMailItem(item, owner);
-            _forms.Add(item.ToString(), m);
+            MailFormInNewWindowEx form = new MailFormInNewWindowEx();
+            form.DisplayMailItem(item, owner);
+            _forms.Add(item.ToString(), form);
         }
 
         protected override void OnClosed(EventArgs e)

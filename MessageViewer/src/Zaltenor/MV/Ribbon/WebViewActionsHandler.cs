@@ -27,7 +27,7 @@ namespace Zaltenor.MV.Ribbon
 
             openToolStripMenuItem = new ToolStripMenuItem();
             openWithToolStripMenuItem = new ToolStripMenuItem();
-            toolStripMenuItem2 = new ToolStripSeparator();
+            toolStripSeparator = new ToolStripSeparator();
             saveToolStripMenuItem = new ToolStripMenuItem();
             saveAsToolStripMenuItem = new ToolStripMenuItem();
             saveAllToolStripMenuItem = new ToolStripMenuItem();
@@ -39,7 +39,7 @@ namespace Zaltenor.MV.Ribbon
             {
                 this.openToolStripMenuItem,
                 this.openWithToolStripMenuItem,
-                this.toolStripMenuItem2,
+                this.toolStripSeparator,
                 this.saveToolStripMenuItem,
                 this.saveAsToolStripMenuItem,
                 this.saveAllToolStripMenuItem
@@ -58,8 +58,8 @@ namespace Zaltenor.MV.Ribbon
             openWithToolStripMenuItem.Text = "Open With...";
             openWithToolStripMenuItem.Click += OpenWithToolStripMenuItem_Click;
 
-            toolStripMenuItem2.Name = "toolStripMenuItem2";
-            toolStripMenuItem2.Size = new System.Drawing.Size(134, 6);
+            toolStripSeparator.Name = "toolStripSeparator";
+            toolStripSeparator.Size = new System.Drawing.Size(134, 6);
 
             saveToolStripMenuItem.Name = "saveToolStripMenuItem";
             saveToolStripMenuItem.Size = new System.Drawing.Size(137, 22);
@@ -101,23 +101,23 @@ namespace Zaltenor.MV.Ribbon
 
             // System.Text.Json skips unknown members, so a "mouseclick" payload still parses here
             // far enough to read Key; its Button is only read by the second parse below.
-            var jsonObj1 = JsonSerializer.Deserialize<MouseDownInfo>(e.WebMessageAsJson);
+            var message = JsonSerializer.Deserialize<MouseDownInfo>(e.WebMessageAsJson);
 
-            if(jsonObj1.Key == "mousedown")
+            if(message.Key == "mousedown")
             {
                 _ctxMnuAtt.Hide();
                 _ctxMnuEmailAddress.Hide();
-                ProcessLinkClick(mailItem, jsonObj1.Value.Href, jsonObj1.Value.X, jsonObj1.Value.Y);
+                ProcessLinkClick(mailItem, message.Value.Href, message.Value.X, message.Value.Y);
             }
-            else if(jsonObj1.Key == "mouseclick")
+            else if(message.Key == "mouseclick")
             {
-                var jsonObj2 = JsonSerializer.Deserialize<MouseClickInfo>(e.WebMessageAsJson);
+                var clickMessage = JsonSerializer.Deserialize<MouseClickInfo>(e.WebMessageAsJson);
                 // event.which is 1 for left, 2 for middle and 3 for right.
-                mouseButton = jsonObj2.Value.Button;
+                mouseButton = clickMessage.Value.Button;
             }
-            else if(jsonObj1.Value.Href != null)
+            else if(message.Value.Href != null)
             {
-                ProcessLinkClick(mailItem, jsonObj1.Value.Href, jsonObj1.Value.X, jsonObj1.Value.Y);
+                ProcessLinkClick(mailItem, message.Value.Href, message.Value.X, message.Value.Y);
             }
         }
         /// <summary>
@@ -130,16 +130,16 @@ namespace Zaltenor.MV.Ribbon
 
             // The pattern is not anchored, so the match can be anywhere in href, and attachment
             // links are tested before mailto links.
-            Regex re = new Regex("attachment://(?<attachmentIndex>[0-9]*)");
-            System.Text.RegularExpressions.Match m = re.Match(href);
+            Regex attachmentLink = new Regex("attachment://(?<attachmentIndex>[0-9]*)");
+            System.Text.RegularExpressions.Match attachmentMatch = attachmentLink.Match(href);
 
-            Regex re1 = new Regex("mailto:(?<address>.*)");
-            System.Text.RegularExpressions.Match m1 = re1.Match(href);
+            Regex mailtoLink = new Regex("mailto:(?<address>.*)");
+            System.Text.RegularExpressions.Match mailtoMatch = mailtoLink.Match(href);
 
-            if (m.Success)
+            if (attachmentMatch.Success)
             {
                 //a attachment link has been clicked
-                int attIndex = int.TryParse(m.Groups["attachmentIndex"].Value, out int parsed) ? parsed : -1;
+                int attIndex = int.TryParse(attachmentMatch.Groups["attachmentIndex"].Value, out int parsed) ? parsed : -1;
                 // Indexes outside the current message's attachments, and links with no index or one
                 // too large for an int, are ignored rather than passed on.
                 if (attIndex >= 0 && attIndex < mailItem.AttachmentCount)
@@ -160,10 +160,10 @@ namespace Zaltenor.MV.Ribbon
                     }
                 }
             }
-            else if(m1.Success && mouseButton == 3)
+            else if(mailtoMatch.Success && mouseButton == 3)
             {
                 // Everything after "mailto:" is kept, including any query part.
-                string email = m1.Groups["address"].Value;
+                string email = mailtoMatch.Groups["address"].Value;
                 _ctxMnuEmailAddress.Tag = email;
                 _ctxMnuEmailAddress.Show(_mailDisplayForm.WebView2, new Point(x, y));
             }
@@ -219,7 +219,7 @@ namespace Zaltenor.MV.Ribbon
         private readonly ToolStripMenuItem openWithToolStripMenuItem;
         private readonly ToolStripMenuItem saveToolStripMenuItem;
         private readonly ToolStripMenuItem saveAsToolStripMenuItem;
-        private readonly ToolStripSeparator toolStripMenuItem2;
+        private readonly ToolStripSeparator toolStripSeparator;
         private readonly ToolStripMenuItem saveAllToolStripMenuItem;
         private readonly ToolStripMenuItem copyToolStripMenuItem;
         /// <summary>
