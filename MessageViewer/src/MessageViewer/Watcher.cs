@@ -94,7 +94,7 @@ namespace MessageViewer {
 		private static string _InitHeader() {
 			string res =
 				"==============================================================" + Environment.NewLine +
-					Application.ProductName + " " + Application.ProductVersion.ToString() + Environment.NewLine +
+					Application.ProductName + " " + Application.ProductVersion + Environment.NewLine +
 				"==============================================================" + Environment.NewLine + Environment.NewLine +
 				_GenerateSystemInfo() + Environment.NewLine + Environment.NewLine +
 				"--------------------------------------------------------------" + Environment.NewLine + Environment.NewLine;
@@ -245,7 +245,7 @@ namespace MessageViewer {
 			sb.Append(SystemInfo);
 			GUI.CrashForm form = new GUI.CrashForm();
 			form.Text = sb.ToString();
-			// Shown modeless, so this call returns right away.
+			// CrashForm.Show shows it as a dialog, so this call returns once it is closed.
 			form.Show();
 		}
 

@@ -68,7 +68,7 @@ namespace MessageViewer.GUI
 				{
 					// The return value is ignored: only a thrown exception shows the warning, and
 					// the dialog closes either way.
-					bool dum = Mapi.Send(
+					Mapi.Send(
 						Text,
 						Context.Settings.CrashReportSubject,
 						_recipients);

@@ -77,10 +77,9 @@ namespace MessageViewer.Helpers {
   /// </summary>
   static string _NormalizeFilePath(string src, char[] invalid) {
    string dest = String.Empty;
-   string tmpsrc=src;
-   for (int i=0; i < tmpsrc.Length; i++)
+   for (int i=0; i < src.Length; i++)
    {
-    char ch = tmpsrc[i];
+    char ch = src[i];
     string strReplacement = null;
     foreach (char ich in invalid)
     {

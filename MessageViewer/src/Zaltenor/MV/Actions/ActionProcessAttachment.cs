@@ -73,7 +73,7 @@ namespace Zaltenor.MV.Actions {
         }
         #endregion
 
-        #region Methody
+        #region Methods
         /// <summary>
         /// Выполнить действие
         /// </summary>
@@ -113,7 +113,6 @@ namespace Zaltenor.MV.Actions {
                 string tmpFolder = TempFolder.CreateFolder();
 
                 string path = Path.Combine(tmpFolder, _AttachmentFileName(_index));
-                string ext  = System.IO.Path.GetExtension(path);
                 _mail.SaveAttachment(_index, path);
 
                 if (Zaltenor.Toys.ShellExecute.IsExecFileName(path))

@@ -21,11 +21,9 @@ namespace Zaltenor.MV.Ribbon
         /// </summary>
         public static string GetProjectsDirectoryPath()
         {
-            String projectsFolderPath;
             string appDataDirPath = GetFolderPath(SpecialFolder.ApplicationData);
 
-            projectsFolderPath = Path.Combine(appDataDirPath, "Zaltenor, LLC", "PSTViewer Pro");
-            return projectsFolderPath;
+            return Path.Combine(appDataDirPath, "Zaltenor, LLC", "PSTViewer Pro");
         }
         public static string EdgeDataDir { get { return Path.Combine(GetProjectsDirectoryPath(), "EdgeData"); } }
 
@@ -86,9 +84,7 @@ namespace Zaltenor.MV.Ribbon
 
         private static void CoreWebView2_WebResourceRequested(object sender, CoreWebView2WebResourceRequestedEventArgs e)
         {
-            string resourceName = "";
-
-            resourceName = "MessageViewer.Resources.dialog-disable.png";
+            string resourceName = "MessageViewer.Resources.dialog-disable.png";
 
             // The setting is read on every request, so a change applies to the next images loaded.
             if (!Settings.DisplayRemoteImages &&
@@ -149,10 +145,10 @@ namespace Zaltenor.MV.Ribbon
         /// </summary>
         private static void CoreWebView2_NewWindowRequested(object sender, CoreWebView2NewWindowRequestedEventArgs e)
         {
-            Regex re1 = new Regex("mailto:(?<address>.*)");
-            System.Text.RegularExpressions.Match m1 = re1.Match(e.Uri);
+            Regex mailtoLink = new Regex("mailto:(?<address>.*)");
+            System.Text.RegularExpressions.Match mailtoMatch = mailtoLink.Match(e.Uri);
 
-            if (m1.Success && HasScheme(e.Uri, Uri.UriSchemeMailto))
+            if (mailtoMatch.Success && HasScheme(e.Uri, Uri.UriSchemeMailto))
             {
                 e.Handled = true;
                 ShellExecute.Open(e.Uri);
