@@ -90,8 +90,7 @@ namespace Zaltenor.PDFPostman.MsiCustomAction.FinalCleanup
                     LogLine(string.Format("{0} users was found in SpecFolders.GlobalLastStartInfoFile", cache.LastStartInfo.Items.Count.ToString("00")));
                     foreach (var kvp in cache.LastStartInfo.Items)
                     {
-                        item = kvp.Value;
-                        _CleanupUserData(kvp.Key, item);
+                        _CleanupUserData(kvp.Key, kvp.Value);
                     }
                 }
 
@@ -147,42 +146,38 @@ namespace Zaltenor.PDFPostman.MsiCustomAction.FinalCleanup
         /// </summary>
         private void _CollectMachineAndUserLicenseKeysFiles()
         {
-            
+            try
             {
-                try
-                {
-                    _CollectLicenseKeysFiles(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
-                }
-                catch (Exception ex)
-                {
-                    LogLine("Fail to collect machine license key files " + ex.ToString());
-                }
+                _CollectLicenseKeysFiles(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+            }
+            catch (Exception ex)
+            {
+                LogLine("Fail to collect machine license key files " + ex.ToString());
+            }
 
-                try
+            try
+            {
+                string[] pcUserSids = Zaltenor.Utils.PcUsersInfo.CollectPcUsersSids();
+                if (pcUserSids.Length > 0)
                 {
-                    string[] pcUserSids = Zaltenor.Utils.PcUsersInfo.CollectPcUsersSids();
-                    if (pcUserSids.Length > 0)
+                    foreach (string sid in pcUserSids)
                     {
-                        foreach (string sid in pcUserSids)
+                        LogLine(string.Format("UserSID {0} was found in this PC", sid));
+                    }
+                    string[] pcUserDirs = Zaltenor.Utils.PcUsersInfo.CollectPcUsersAppDirs(pcUserSids);
+                    if (pcUserDirs.Length > 0)
+                    {
+                        foreach (string appDataDir in pcUserDirs)
                         {
-                            LogLine(string.Format("UserSID {0} was found in this PC", sid));
-                        }
-                        string[] pcUserDirs = Zaltenor.Utils.PcUsersInfo.CollectPcUsersAppDirs(pcUserSids);
-                        if (pcUserDirs.Length > 0)
-                        {
-                            foreach (string appDataDir in pcUserDirs)
-                            {
-                                _CollectLicenseKeysFiles(appDataDir);
-                            }
+                            _CollectLicenseKeysFiles(appDataDir);
                         }
                     }
                 }
-                catch (Exception ex)
-                {
-                    LogLine("Fail to collect user license key files " + ex.ToString());
-                }
             }
-            
+            catch (Exception ex)
+            {
+                LogLine("Fail to collect user license key files " + ex.ToString());
+            }
         }
         /// <summary>
         /// Deletes one user's temp data, logs and last-start file every time. Settings, passwords
@@ -191,20 +186,20 @@ namespace Zaltenor.PDFPostman.MsiCustomAction.FinalCleanup
         /// </summary>
         private void _CleanupUserData(string userName, LastStartInfoItem item)
         {
-            string d1 = SpecFolders.CombineFirstStartDataInitialDir(item.UserSettingsFolder);
-            string d2 = SpecFolders.CombineFirstStartDataPermanentDir(item.UserSettingsFolder);
-            string f1 = Path.Combine(item.UserSettingsFolder, "Passwords.db");
+            string firstStartDataInitialDir = SpecFolders.CombineFirstStartDataInitialDir(item.UserSettingsFolder);
+            string firstStartDataPermanentDir = SpecFolders.CombineFirstStartDataPermanentDir(item.UserSettingsFolder);
+            string localPasswordsDbFile = Path.Combine(item.UserSettingsFolder, "Passwords.db");
             StringBuilder builder = new StringBuilder();
             builder.AppendLine(string.Format("Prepare to cleanup {0} data:", userName));
             builder.AppendLine(string.Format("UserLastStartInfoFile is {0}", item.UserLastStartInfoFile));
             builder.AppendLine(string.Format("MainUserSettingsFile is {0}", item.MainUserSettingsFile));
-            builder.AppendLine(string.Format("LocalPasswordsDbFile is {0}", f1));
+            builder.AppendLine(string.Format("LocalPasswordsDbFile is {0}", localPasswordsDbFile));
             builder.AppendLine(string.Format("TemporaryDataFolder is {0}", item.TemporaryDataFolder));
             builder.AppendLine(string.Format("UserAppDataFolder is {0}", item.UserAppDataFolder));
             builder.AppendLine(string.Format("UserSettingsFolder is {0}", item.UserSettingsFolder));
             builder.AppendLine(string.Format("UserLogsFolder is {0}", item.UserLogsFolder));
-            builder.AppendLine(string.Format("FirstStartDataInitialDir is {0}", d1));
-            builder.AppendLine(string.Format("FirstStartDataPermanentDir is {0}", d2));
+            builder.AppendLine(string.Format("FirstStartDataInitialDir is {0}", firstStartDataInitialDir));
+            builder.AppendLine(string.Format("FirstStartDataPermanentDir is {0}", firstStartDataPermanentDir));
             LogLine(builder.ToString());
 
             _RemoveDirectory(item.TemporaryDataFolder);
@@ -218,11 +213,11 @@ namespace Zaltenor.PDFPostman.MsiCustomAction.FinalCleanup
 
                 if (string.IsNullOrEmpty(_UPGRADINGPRODUCTCODE))
                 {
-                    _RemoveDirectory(d1);
-                    _RemoveDirectory(d2);
+                    _RemoveDirectory(firstStartDataInitialDir);
+                    _RemoveDirectory(firstStartDataPermanentDir);
                 }
                 _RemoveFile(item.MainUserSettingsFile);
-                _RemoveFile(f1);
+                _RemoveFile(localPasswordsDbFile);
             }
             else
             {
