@@ -12,7 +12,7 @@ namespace Zaltenor.PDFPostman.MsiCustomAction.StartupOptions
 		[STAThread]
 		static void Main()
 		{
-    		CustomAction ca = null;
+    		CustomAction action = null;
     		
     		try
     		{
@@ -34,8 +34,8 @@ namespace Zaltenor.PDFPostman.MsiCustomAction.StartupOptions
 					return;
 				}
 				
-    			ca = new SetupStartupDataAction(args);
-    			ca.DoAction();
+    			action = new SetupStartupDataAction(args);
+    			action.DoAction();
     		}
     		catch (Exception exc)
     		{
@@ -48,8 +48,8 @@ namespace Zaltenor.PDFPostman.MsiCustomAction.StartupOptions
     		finally
     		{
     			// Dispose runs on success and on failure, so the log file is closed either way.
-    			if (ca != null)
-					ca.Dispose();
+    			if (action != null)
+					action.Dispose();
     		}
 		}
 	}

@@ -13,7 +13,7 @@ namespace Zaltenor.PDFPostman.MsiCustomAction.StartupOptions
 	/// grants access rights on the saved files and on the uninstall options file.
 	/// </summary>
 	class SetupStartupDataAction : CustomAction
-	{	// comman line args:
+	{	// command line args:
 		// 	[0]: FlushDIR:<custom_server_address>
 		// 	[1]: UserLang:<user_lang>
 		//		[2]: PIDKEY:<PIDKey>
@@ -34,7 +34,7 @@ namespace Zaltenor.PDFPostman.MsiCustomAction.StartupOptions
 			// args[0] is the executable path from Environment.GetCommandLineArgs, so every index
 			// here is one higher than in the list above; the constructor reads up to args[13], so
 			// fewer than 14 entries throws IndexOutOfRangeException.
-			String paramValue = args[1];
+			String settingsDir = args[1];
 			String userLang = args[2];
 			String licenseKey = args[3];
 			String supportKey = args[4];
@@ -43,12 +43,12 @@ namespace Zaltenor.PDFPostman.MsiCustomAction.StartupOptions
 			// Keeps the text after the first colon, so "UserLang:en" gives "en". With no colon
 			// IndexOf returns -1 and the whole argument is kept; values may themselves contain
 			// colons, as in web links, because only the first one is cut.
-			paramValue = paramValue.Substring(paramValue.IndexOf(':') + 1);
+			settingsDir = settingsDir.Substring(settingsDir.IndexOf(':') + 1);
 			userLang = userLang.Substring(userLang.IndexOf(':') + 1);
 			licenseKey = licenseKey.Substring(licenseKey.IndexOf(':') + 1);
 			supportKey = supportKey.Substring(supportKey.IndexOf(':') + 1);
 
-			LogLine("SettingsDIR is " + paramValue);
+			LogLine("SettingsDIR is " + settingsDir);
 			LogLine("UserLang is " + userLang);
 			// Only whether a key is present is logged, never its value.
 			LogLine("PIDKEY is " + (string.IsNullOrEmpty(licenseKey) ? "not set" : "set"));
@@ -97,14 +97,14 @@ namespace Zaltenor.PDFPostman.MsiCustomAction.StartupOptions
 			LogLine("EnableManualBugreportingUI is " + enableManualBugreportingUI);
 			LogLine("EnableReleaseLicenseUI is " + enableReleaseLicenseUI);
 
-#region for flush FisrtStartData
+#region for flush FirstStartData
 			// The target folder is made from the first user argument, and it is created here so
-			// that flushFisrtStartData finds it existing.
-			DirectoryInfo firstStartDataDI = new DirectoryInfo(correctPath(SpecFolders.CombineFirstStartDataInitialDir(paramValue)));
+			// that flushFirstStartData finds it existing.
+			DirectoryInfo firstStartDataDI = new DirectoryInfo(correctPath(SpecFolders.CombineFirstStartDataInitialDir(settingsDir)));
 			if (!firstStartDataDI.Exists)
 				Directory.CreateDirectory(firstStartDataDI.FullName);
 
-			// flushFisrtStartData writes into this folder, so it must be set before DoAction runs.
+			// flushFirstStartData writes into this folder, so it must be set before DoAction runs.
 			flushDIR = firstStartDataDI.FullName;
 			LogLine("FlushDIR is " + flushDIR);
 
@@ -148,11 +148,11 @@ namespace Zaltenor.PDFPostman.MsiCustomAction.StartupOptions
 		{
 			// The settings are saved first and then the uninstall options file gets its rights; a
 			// failed save is logged and does not stop the second step.
-			flushFisrtStartData();
+			flushFirstStartData();
 			setPermissionsOfUninstallOptions();
 		}
 
-		private void flushFisrtStartData()
+		private void flushFirstStartData()
 		{
 			try
 			{
@@ -224,8 +224,8 @@ namespace Zaltenor.PDFPostman.MsiCustomAction.StartupOptions
 		{
 			// The file is looked up in the global settings folder; if it does not exist,
 			// setPermissionsOfCommonAppDataFile returns without changing anything.
-			string uninstallOprionsFileName = Path.Combine(SpecFolders.GlobalSettingsFolder, "UninstallOptions.txt");
-			setPermissionsOfCommonAppDataFile(uninstallOprionsFileName);
+			string uninstallOptionsFileName = SpecFolders.GlobalUninstallOptionsFile;
+			setPermissionsOfCommonAppDataFile(uninstallOptionsFileName);
 		}
 
 		/// <summary>
